@@ -409,7 +409,7 @@ namespace CalraVia.TelveRix
                         myWPFControl.setUserControl(wpd);                  
                         break;
                     case "Days":
-                    case "zones":
+                    case "Zones":
                     case "days/zones":
                     case "zones/days":
                             // Day and zone views get a new container on every call and are never

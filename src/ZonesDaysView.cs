@@ -21,7 +21,6 @@ namespace CalraVia.TelveRix
 	public partial class ZonesDaysView : UserControl
 	{
 
-		public new delegate void NotifyChangeHandler(object sender, EventArgs e);
 		public event NotifyChangeHandler notifyChange;
 
 		#region members
