@@ -67,6 +67,15 @@ namespace CalraVia.TelveRix.Example
                 component.ManageEvent("NodeClicked", new Dictionary<string, object> { { "selectedNode", shownId } });
             };
 
+            // The host's language choice, beside the program list.
+            ComboBox language = new ComboBox();
+            language.Dock = DockStyle.Top;
+            language.DropDownStyle = ComboBoxStyle.DropDownList;
+            language.Items.AddRange(new object[] { "en", "it" });
+            language.SelectedIndex = 0;
+            language.SelectedIndexChanged += (sender, e) =>
+                ((ILanguageChangeable)component).ChangeLanguage((string)language.SelectedItem, new TxtResourceManager());
+
             ElementHost host = new ElementHost();
             host.Dock = DockStyle.Fill;
             host.Child = component.TheWPFControl;
@@ -74,6 +83,7 @@ namespace CalraVia.TelveRix.Example
             form.Text = "TelveRix example";
             form.Size = new System.Drawing.Size(1100, 700);
             form.Controls.Add(host);
+            form.Controls.Add(language);
             form.Controls.Add(list);
             Application.Run(form);
         }

@@ -551,11 +551,10 @@ namespace CalraVia.TelveRix
             // GetPosition(null), so they stay comparable even as the lists scroll.
             Vector diff = startPoint - mousePos;
 
-            // A drag starts only when the pointer has moved past the system thresholds on both
-            // axes. A purely horizontal or purely vertical move does not start one.
+            // A drag starts when the pointer has moved past the system threshold on either axis.
             if (e.LeftButton == MouseButtonState.Pressed &&
-                Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance &&
-                Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance && sender is ListBoxItem)
+                (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance) && sender is ListBoxItem)
             {
 
                 ListBoxItem draggableItem = sender as ListBoxItem;
@@ -1138,7 +1137,7 @@ namespace CalraVia.TelveRix
 
 
             // Subscribed before Show, so the hide that ends this edit is caught. Every call adds
-            // the handler once, and the handler removes it.
+            // the handler once, and the handler removes it on every hide.
             thermoProfileCtrlWindow.IsVisibleChanged += thermoProfileCtrlWindow_Hide;            
 
             try
@@ -1174,14 +1173,12 @@ namespace CalraVia.TelveRix
         {
             if ((bool)e.NewValue == false)
             {
+                // The handler is added anew on every edit, so it unsubscribes itself on the
+                // first hide. That stops one hide from running the write-back several times.
+                thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
                 restoreButtonState();
                 if ((sender as ExternalWindow).getController() as ElneViaProfileControl != null)
                 {
-                    // The handler is added anew on every edit, so it unsubscribes itself on the
-                    // first hide. That stops one hide from running the write-back several times.
-                    // It is removed only when the window's controller is a ElneViaProfileControl.
-                    thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
-
                     // Only a profile whose entry count minus one is at most 12 is written back
                     // when the window hides. A longer one is dropped, and the grid keeps its old
                     // profile.

@@ -506,8 +506,8 @@ namespace CalraVia.TelveRix
             ElneViaProfileControl thermoProf = new ElneViaProfileControl(profile.getProfile(), true,profile.getProgramType());
             thermoProf.setValues(CommonResources.Instance.setval(_day, "", _zone, "", XMLComponent.Instance.getRunningProfile().zoneDictionary[_zone]));
 
-            // A handler is added on every edit and removed in thermoProfileCtrlWindow_Hide only
-            // when the window has a controller.
+            // A handler is added on every edit and removed in thermoProfileCtrlWindow_Hide
+            // whenever the window is hidden.
             thermoProfileCtrlWindow.IsVisibleChanged += new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
             
             Dictionary<ExternalWindow.strLabel, string> labelDic = new Dictionary<ExternalWindow.strLabel, string>();
@@ -538,12 +538,12 @@ namespace CalraVia.TelveRix
             // IsVisibleChanged fires on show as well, so only the change to hidden is handled.
             if (!(bool)e.NewValue)
             {
+                // Removing with a new delegate works because delegates compare equal when
+                // target and method match.
+                thermoProfileCtrlWindow.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
                 restoreButtonState();
                 if (((ExternalWindow)sender).getController() != null)
                 {
-                    // Removing with a new delegate works because delegates compare equal when
-                    // target and method match.
-                    thermoProfileCtrlWindow.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
                     // Saved only when the profile has at most 13 entries: 13 gives 12 and is
                     // saved, 14 gives 13 and is skipped.
                     if (((ElneViaProfileControl)((ExternalWindow)sender).getController()).getProfile().Count() - 1 <= 12)

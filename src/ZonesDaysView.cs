@@ -530,9 +530,8 @@ namespace CalraVia.TelveRix
 			Point point = e.GetPosition( null );
 			Vector diff = startPoint - point;
 
-			// Both axes have to exceed the system drag threshold, so a purely horizontal or purely
-			// vertical move never starts a drag.
-			if( e.LeftButton == MouseButtonState.Pressed && (Math.Abs( diff.X ) > SystemParameters.MinimumHorizontalDragDistance && Math.Abs( diff.Y ) > SystemParameters.MinimumVerticalDragDistance) )
+			// Either axis past the system drag threshold starts a drag.
+			if( e.LeftButton == MouseButtonState.Pressed && (Math.Abs( diff.X ) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs( diff.Y ) > SystemParameters.MinimumVerticalDragDistance) )
 			{
 				if( sender is ListBoxItem )
 				{
@@ -1050,8 +1049,7 @@ namespace CalraVia.TelveRix
 			singleEdit.setValues( CommonResources.Instance.setval( giorno, CommonResources.Instance.dayOfWeek[int.Parse( giorno )], zona, _profileInfo.zoneDictionary[zona].Desc, XMLComponent.Instance.getRunningProfile().zoneDictionary[zona] ) );
 
 			// The handler is attached on every edit and detached in thermoProfileCtrlWindow_Hide
-			// only when the window returns a controller. Moving the detach step would change how
-			// many times it runs on the next hide.
+			// on every hide.
 			thermoProfileCtrlWindow.IsVisibleChanged += thermoProfileCtrlWindow_Hide;
 			//Visualizza la finestra
 			Dictionary<ExternalWindow.strLabel, string> lab = new Dictionary<ExternalWindow.strLabel, string>();
@@ -1086,11 +1084,11 @@ namespace CalraVia.TelveRix
 			// This acts only when the window becomes hidden. Becoming visible is ignored.
 			if( (bool) e.NewValue == false )
 			{
+				thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
 				restoreButtonState();
 				//Test sul controller !
 				if( (ElneViaProfileControl) ((ExternalWindow) sender).getController() != null )
 				{
-					thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
 					// The edited profile is written back only when its count minus one is at most
 					// 12. With 13 entries it is saved; with 14 the edit is silently dropped.
 					if( ((ElneViaProfileControl) ((ExternalWindow) sender).getController()).getProfile().Count() - 1 <= 12 )

@@ -327,6 +327,7 @@ namespace CalraVia.TelveRix
             } //for each zone
 
             lstProfile.SelectionChanged += new SelectionChangedEventHandler(lstProfile_SelectionChanged);
+            lstProfile.DragOver += new System.Windows.DragEventHandler(this.ItemsList_DragOver);
 
             return lstProfile;
         }
@@ -568,8 +569,8 @@ namespace CalraVia.TelveRix
             ElneViaProfileControl controller = new ElneViaProfileControl(profile.getProfile(), true, profile.getProgramType());
             controller.setValues(CommonResources.Instance.setval(dayOfWeek, "", zoneName, "", XMLComponent.Instance.getRunningProfile().zoneDictionary[zoneName]));
 
-            // Subscribed on every edit. The hide handler removes it again once the window has a
-            // controller.
+            // Subscribed on every edit. The hide handler removes it again whenever the window is
+            // hidden.
             thermoProfileCtrlWindow.IsVisibleChanged += new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
 
             var labels = new Dictionary<ExternalWindow.strLabel, string>();
@@ -614,13 +615,13 @@ namespace CalraVia.TelveRix
             // restore.
             if (!(bool)e.NewValue)
             {
+                // Removing with a new delegate works because delegates compare by target and
+                // method. Removed on every hide, so a later edit of another view is not saved here.
+                thermoProfileCtrlWindow.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
                 restoreButtonState();
 
                 if ((ElneViaProfileControl)thermoProfileCtrlWindow.getController() != null)
                 {
-                    // Removing with a new delegate works because delegates compare by target and
-                    // method. Removing it before the save keeps a later hide from saving twice.
-                    thermoProfileCtrlWindow.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
                     // Saved only when the edited profile has at most 13 entries (Count - 1 <= 12).
                     // A longer one is not saved.
                     if (((ElneViaProfileControl)thermoProfileCtrlWindow.getController()).getProfile().Count() - 1 <= 12)

@@ -328,19 +328,24 @@ namespace TelveRix.Tests
         }
 
         [Fact]
-        public void TheStringsFileHoldsEveryKeyThatTheComponentAsksFor()
+        public void EveryStringsFileHoldsEveryKeyThatTheComponentAsksFor()
         {
             string src = Path.Combine(TestFolder(), "..", "src");
-            HashSet<string> keys = new HashSet<string>(File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "TelveRix.strings.en.txt"))
-                .Where(line => line.Contains('=')).Select(line => line.Substring(0, line.IndexOf('='))));
-
+            string[] files = Directory.GetFiles(src, "TelveRix.strings.*.txt");
             IEnumerable<string> asked = Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories)
                 .SelectMany(file => Regex.Matches(File.ReadAllText(file), "Localize\\.GetString\\(\"([^\"]+)\"").Select(m => m.Groups[1].Value));
             XmlDocument description = new XmlDocument();
             description.Load(Path.Combine(src, "ElneViaProgram.xml"));
             IEnumerable<string> tags = description.SelectNodes("//category/@tag | //category/@tagCom").Cast<XmlNode>().Select(a => a.Value);
 
-            Assert.Empty(asked.Concat(tags).Where(key => !keys.Contains(key)).Distinct());
+            Assert.Contains(Path.Combine(src, "TelveRix.strings.it.txt"), files);
+            foreach (string file in files)
+            {
+                // The copy beside the assembly, as the component loads it.
+                HashSet<string> keys = new HashSet<string>(File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, Path.GetFileName(file)))
+                    .Where(line => line.Contains('=')).Select(line => line.Substring(0, line.IndexOf('='))));
+                Assert.Empty(asked.Concat(tags).Where(key => !keys.Contains(key)).Select(key => Path.GetFileName(file) + ": " + key).Distinct());
+            }
         }
     }
 }
