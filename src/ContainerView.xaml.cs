@@ -68,6 +68,7 @@ namespace CalraVia.TelveRix
 		public ThermoContainerView(ExternalWindow externalWindow)
 		{
             theExternalWindow = externalWindow;
+            this._profileInfo = XMLComponent.Instance.getRunningProfile();
 			this.Init();
 		}
 
@@ -130,7 +131,7 @@ namespace CalraVia.TelveRix
             this._profileInfo = XMLComponent.Instance.getRunningProfile();
 
             // InitializeComponent must run only once per control. Later configurations go through
-            // Update, which keeps the toolbar built by the first Init.
+            // Update, which keeps the toolbar built by the first Init or builds it for "allViews".
             if (!isAnUpdate)
             {
                 this.Init();
@@ -148,6 +149,10 @@ namespace CalraVia.TelveRix
             // exists.
             if (this._profileInfo == null)
                 throw new Exception();
+            // The constructors without program info name the running program by its leaf, type
+            // and number, with no pattern of its own for the name.
+            if (_pm == null)
+                _pm = new ProgramInfo(_profileInfo.parentLeaf, _profileInfo.programLeaf, _profileInfo.programType, _profileInfo.programNumber) { RegExp = "" };
 
             this.InitializeComponent();
 
@@ -177,6 +182,13 @@ namespace CalraVia.TelveRix
             {
                 ButtonRow.Height = new GridLength(0);
             }
+            else
+            {
+                // A panel first built for a single view gets its toolbar back, or built now.
+                ButtonRow.Height = GridLength.Auto;
+                if (toolBarGridButton.Children.Count == 0)
+                    this.InitDockElement();
+            }
         }
 
         private void InitProgramName()
@@ -203,7 +215,9 @@ namespace CalraVia.TelveRix
             else
             {
                 this.textProgramName.Focusable = true;
+                this.textProgramName.IsReadOnly = false;
                 this.textProgramName.Text = this._profileInfo.programDesc;
+                this.textProgramName.PreviewKeyDown -= new System.Windows.Input.KeyEventHandler(textProgramName_KeyDown);
                 this.textProgramName.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(textProgramName_KeyDown);
             }
         }
@@ -247,7 +261,7 @@ namespace CalraVia.TelveRix
 
         /// <summary>
         /// The toolbar has four 30x30 view buttons and a label naming the current view. It is built
-        /// only from Init.
+        /// once, from Init or from the first Update in the "allViews" mode.
         /// </summary>
         private void InitDockElement()
         {
@@ -710,10 +724,12 @@ namespace CalraVia.TelveRix
                             }
                             try
                             {
-                                CommonResources.Instance.refreshTab[int.Parse(CommonResources.Instance.zoneList[this.tabCtrlProgramView.SelectedIndex])].Clear();
+                                // The tab now shows this zone, so no day keeps it pending.
+                                for (int i = 0; i < CommonResources.Instance.refreshTab.Length; i++)
+                                    CommonResources.Instance.refreshTab[i].RemoveAll(item => item == CommonResources.Instance.zoneList[this.tabCtrlProgramView.SelectedIndex]);
                             }
                             catch (IndexOutOfRangeException)
-                            { //Necessario perchè CommonResources.Instance.refreshTab ha un solo indice per fare riferimento sia a zone che a giorni!!!!!!!
+                            {
                             }
                             
                             break;
@@ -798,6 +814,11 @@ namespace CalraVia.TelveRix
                 {
                     ((TextBox)sender).Text = programNameString;
                     ((TextBox)sender).Select(programNameStringPos, 0);
+                }
+                else
+                {
+                    // Kept for a paste, which raises no PreviewTextInput.
+                    programNameString = ((TextBox)sender).Text;
                 }
             }
             catch (Exception)

@@ -218,9 +218,11 @@ namespace CalraVia.TelveRix
         {
             _profileInfo = XMLComponent.Instance.getRunningProfile();
 
-            // Only the cell grid is replaced, and it is rebuilt from the running profile. The
-            // header and button areas built in fillSelectedTab stay in place.
+            // The cell grid and the header items are rebuilt from the running profile. The header
+            // lists and the button area built in fillSelectedTab stay in place.
             _gridFillProfile.Children.Remove(_profileGrid);
+            lstDays.Items.Clear();
+            lstZone.Items.Clear();
 
             _profileGrid = fillProfileGrid();
             _profileGrid.SetValue(Grid.ColumnProperty, 1);
@@ -306,6 +308,7 @@ namespace CalraVia.TelveRix
             }
 
             //Assegno alla lista di sinistra i conetnuti dei nomi delle righe
+            lstDays.DragOver -= new DragEventHandler(DragOverUpdateViewDayZone);
             lstDays.DragOver += new DragEventHandler(DragOverUpdateViewDayZone);
             lstDays.Tag = "WPFCanvas/dayZoneItem";
 
@@ -366,6 +369,7 @@ namespace CalraVia.TelveRix
                 lstZone.Items.Add(rowElement);
             }
 
+            lstZone.DragOver -= new DragEventHandler(DragOverUpdateViewDayZone);
             lstZone.DragOver += new DragEventHandler(DragOverUpdateViewDayZone);
             lstZone.Tag = "WPFCanvas/dayZoneItem";
             int i = 0;
@@ -1000,7 +1004,7 @@ namespace CalraVia.TelveRix
         {
             // A header item is expected as the drag data, and movedItem must already be set by
             // List_MouseMove. Any failure while mapping names or copying is swallowed.
-            if (e.Data.GetDataPresent(movedItem.GetType()))
+            if (movedItem != null && e.Data.GetDataPresent(movedItem.GetType()))
             {
                 try
                 {
@@ -1053,7 +1057,7 @@ namespace CalraVia.TelveRix
 
         private void dragZone_Drop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(movedItem.GetType()))
+            if (movedItem != null && e.Data.GetDataPresent(movedItem.GetType()))
             {
                 try
                 {
@@ -1136,8 +1140,9 @@ namespace CalraVia.TelveRix
             thermoProfileCtrlWindow.Init(tPrC, dicTxt);
 
 
-            // Subscribed before Show, so the hide that ends this edit is caught. Every call adds
-            // the handler once, and the handler removes it on every hide.
+            // Subscribed before Show, so the hide that ends this edit is caught. It is held at most
+            // once, even for an edit begun while the window is open, and removed on every hide.
+            thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
             thermoProfileCtrlWindow.IsVisibleChanged += thermoProfileCtrlWindow_Hide;            
 
             try

@@ -245,6 +245,7 @@ namespace CalraVia.TelveRix
         {
             Localize.Master = newMasterRes;
             Localize.TelveRixResourceManager = ElneViaUtility.GetResourceManager(langCode);
+            Localize.TelveRixResourceManager.TextID = this.TextId;
 
             if (wpd != null)
                 wpd = null;

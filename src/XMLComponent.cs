@@ -179,7 +179,7 @@ namespace CalraVia.TelveRix
                         XmlNode programNumber = docProject.SelectSingleNode(xpathQuery);
                         string nodeValue = programNumber.InnerText;
 
-                        CommonResources.Instance.logger.Debug(string.Format("programNumber: " + nodeValue));
+                        CommonResources.Instance.logger.Debug(string.Format("programNumber: {0}", nodeValue));
 
                         try
                         {

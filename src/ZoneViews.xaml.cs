@@ -396,8 +396,9 @@ namespace CalraVia.TelveRix
                 notifyChange(this, null);
             }
 
-            // Clearing the selection raises SelectionChanged, which empties selectedProfileControl
-            // and disables edit and copy-to-day.
+            // Emptied here, since with nothing selected no SelectionChanged follows. Clearing a
+            // selection raises SelectionChanged, which disables edit and copy-to-day.
+            selectedProfileControl.Clear();
             lstProfile.SelectedItem = null;
         }
 
@@ -506,8 +507,9 @@ namespace CalraVia.TelveRix
             ElneViaProfileControl thermoProf = new ElneViaProfileControl(profile.getProfile(), true,profile.getProgramType());
             thermoProf.setValues(CommonResources.Instance.setval(_day, "", _zone, "", XMLComponent.Instance.getRunningProfile().zoneDictionary[_zone]));
 
-            // A handler is added on every edit and removed in thermoProfileCtrlWindow_Hide
-            // whenever the window is hidden.
+            // A handler is held at most once, even for an edit begun while the editor is open, and
+            // removed in thermoProfileCtrlWindow_Hide whenever the window is hidden.
+            thermoProfileCtrlWindow.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
             thermoProfileCtrlWindow.IsVisibleChanged += new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
             
             Dictionary<ExternalWindow.strLabel, string> labelDic = new Dictionary<ExternalWindow.strLabel, string>();
@@ -528,7 +530,15 @@ namespace CalraVia.TelveRix
             thermoProfileCtrlWindow.setWindowLabel(Localize.GetString("lblZone") + ": " + _profileInfo.zoneDictionary[_zone].Desc + " - " + Localize.GetString("lblDay") + ": " + CommonResources.Instance.dayOfWeek[int.Parse(_day)]);
 
 
-            CommonResources.Instance.themeParser.ApplyTheme(thermoProfileCtrlWindow);
+            // A theme failure is logged and the editor still opens.
+            try
+            {
+                CommonResources.Instance.themeParser.ApplyTheme(thermoProfileCtrlWindow);
+            }
+            catch (Exception e)
+            {
+                CommonResources.Instance.logger.Log("Errore chiamata THEMEPARSER : " + e);
+            }
             thermoProfileCtrlWindow.Show();
 
         }

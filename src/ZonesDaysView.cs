@@ -223,10 +223,12 @@ namespace CalraVia.TelveRix
 		public void updateFillProfileGrid()
 		{
 			_profileInfo = XMLComponent.Instance.getRunningProfile();
-			// This only replaces the profile grid. The day and zone list items added by
-			// fillProfileGrid are not removed, and arrayObjThermo keeps its entries, which are
-			// overwritten only for keys that are rebuilt.
+			// This replaces the profile grid and the day and zone list items added by
+			// fillProfileGrid. arrayObjThermo keeps its entries, which are overwritten only for
+			// keys that are rebuilt.
 			_gridFillProfile.Children.Remove( _profileGrid );
+			lstDays.Items.Clear();
+			lstZone.Items.Clear();
 			_profileGrid = fillProfileGrid();
 			_profileGrid.SetValue( System.Windows.Controls.Grid.ColumnProperty, 1 );
 			_profileGrid.SetValue( System.Windows.Controls.Grid.RowProperty, 1 );
@@ -304,6 +306,7 @@ namespace CalraVia.TelveRix
 				lstDays.Items.Add( itemDay );
 			}
 
+			lstDays.DragOver -= DragOverUpdateViewZoneDay;
 			lstDays.DragOver += DragOverUpdateViewZoneDay;
 			lstDays.Tag = "WPFCanvas/dayZoneItem";
 
@@ -356,6 +359,7 @@ namespace CalraVia.TelveRix
 				lstZone.Items.Add( itemZone );
 			}
 
+			lstZone.DragOver -= DragOverUpdateViewZoneDay;
 			lstZone.DragOver += DragOverUpdateViewZoneDay;
 			lstZone.Tag = "WPFCanvas/dayZoneItem";
 
@@ -1048,8 +1052,9 @@ namespace CalraVia.TelveRix
 			ElneViaProfileControl singleEdit = new ElneViaProfileControl( profile.getProfile(), true, profile.getProgramType() );
 			singleEdit.setValues( CommonResources.Instance.setval( giorno, CommonResources.Instance.dayOfWeek[int.Parse( giorno )], zona, _profileInfo.zoneDictionary[zona].Desc, XMLComponent.Instance.getRunningProfile().zoneDictionary[zona] ) );
 
-			// The handler is attached on every edit and detached in thermoProfileCtrlWindow_Hide
-			// on every hide.
+			// The handler is attached at most once, even while the window is open, and detached in
+			// thermoProfileCtrlWindow_Hide on every hide.
+			thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
 			thermoProfileCtrlWindow.IsVisibleChanged += thermoProfileCtrlWindow_Hide;
 			//Visualizza la finestra
 			Dictionary<ExternalWindow.strLabel, string> lab = new Dictionary<ExternalWindow.strLabel, string>();

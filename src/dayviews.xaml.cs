@@ -418,8 +418,8 @@ namespace CalraVia.TelveRix
         }
 
         /// <summary>
-        /// Buttons come back first, then listeners are notified. Last, clearing the selection
-        /// raises SelectionChanged, which empties selectedProfileControl and disables edit and
+        /// Buttons come back first, then listeners are notified. Last, selectedProfileControl is
+        /// emptied, and clearing a selection raises SelectionChanged, which disables edit and
         /// copy-to-zone again.
         /// </summary>
         private void applyWin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -428,6 +428,7 @@ namespace CalraVia.TelveRix
             if (notifyChange != null)
                 notifyChange.Invoke(this, null);
 
+            selectedProfileControl.Clear();
             lstProfile.SelectedItem = null;
         }
 
@@ -569,8 +570,9 @@ namespace CalraVia.TelveRix
             ElneViaProfileControl controller = new ElneViaProfileControl(profile.getProfile(), true, profile.getProgramType());
             controller.setValues(CommonResources.Instance.setval(dayOfWeek, "", zoneName, "", XMLComponent.Instance.getRunningProfile().zoneDictionary[zoneName]));
 
-            // Subscribed on every edit. The hide handler removes it again whenever the window is
-            // hidden.
+            // Subscribed at most once, even for an edit begun while the pop-up is open. The hide
+            // handler removes it again whenever the window is hidden.
+            thermoProfileCtrlWindow.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
             thermoProfileCtrlWindow.IsVisibleChanged += new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
 
             var labels = new Dictionary<ExternalWindow.strLabel, string>();
@@ -587,7 +589,7 @@ namespace CalraVia.TelveRix
 
             thermoProfileCtrlWindow.Init(controller, labels);
             
-            // A theme failure here is logged and the pop-up still opens.
+            // A theme failure here or below is logged and the pop-up still opens.
             try
             {
                 CommonResources.Instance.themeParser.ApplyTheme(thermoProfileCtrlWindow as DependencyObject);
@@ -600,7 +602,14 @@ namespace CalraVia.TelveRix
             var rowTxt = profile.GetValue(Grid.RowProperty);
             thermoProfileCtrlWindow.setWindowLabel(Localize.GetString("lblZone") + ": " + _profileInfo.zoneDictionary[zoneName].Desc + " - "
                                                     + Localize.GetString("lblDay") + ": " + CommonResources.Instance.dayOfWeek[Int32.Parse(dayOfWeek)]);
-            CommonResources.Instance.themeParser.ApplyTheme(thermoProfileCtrlWindow);
+            try
+            {
+                CommonResources.Instance.themeParser.ApplyTheme(thermoProfileCtrlWindow);
+            }
+            catch (Exception e)
+            {
+                CommonResources.Instance.logger.Log("Errore chiamata THEMEPARSER : " + e);
+            }
             // Show is not modal, so the following lines run at once. The buttons come back while
             // the pop-up is still open, and the edit is saved later in
             // thermoProfileCtrlWindow_Hide.

@@ -171,9 +171,12 @@ namespace TelveRix.Tests
         [Fact]
         public void ProgramNamesAreSentForRenamableProgramsOnly()
         {
-            Open(Project(""));
+            XmlDocument doc = Project("");
+            // A name with a brace is sent like any other, and the programs after it too.
+            Weekly(doc, 0, 3)["descr"].InnerText = "Office {1}";
+            Open(doc);
 
-            Assert.Equal(new[] { "1=weekly 0/1", "2=weekly 0/2", "3=weekly 0/3", "5=weekly 1/1", "6=weekly 1/2", "7=weekly 1/3" }, names);
+            Assert.Equal(new[] { "1=weekly 0/1", "2=weekly 0/2", "3=Office {1}", "5=weekly 1/1", "6=weekly 1/2", "7=weekly 1/3" }, names);
         }
 
         [Fact]
