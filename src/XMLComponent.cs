@@ -176,8 +176,8 @@ namespace CalraVia.TelveRix
 
                         // If the project has no matching descr, SelectSingleNode returns null and
                         // the next line throws. Only the handler call below is guarded.
-                        XmlNode programNumber = docProject.SelectSingleNode(xpathQuery);
-                        string nodeValue = programNumber.InnerText;
+                        XmlNode programDescr = docProject.SelectSingleNode(xpathQuery);
+                        string nodeValue = programDescr.InnerText;
 
                         CommonResources.Instance.logger.Debug(string.Format("programNumber: {0}", nodeValue));
 
@@ -306,8 +306,7 @@ namespace CalraVia.TelveRix
 
                 string xpathQuery = "/" + xpath + "/item";
 
-                XmlNodeList nodeList;
-                nodeList = docProject.DocumentElement.SelectNodes(xpathQuery);
+                XmlNodeList nodeList = docProject.DocumentElement.SelectNodes(xpathQuery);
 
                 zonesList.Clear();
 
@@ -497,11 +496,8 @@ namespace CalraVia.TelveRix
 
             foreach (XmlNode itemProfile in nodeProfile)
             {
-                string zone;
-                int day;
-
-                zone = itemProfile.Attributes["zone"].InnerText;
-                day = int.Parse(itemProfile.Attributes["day"].InnerText);
+                string zone = itemProfile.Attributes["zone"].InnerText;
+                int day = int.Parse(itemProfile.Attributes["day"].InnerText);
 
                 // controllo su <untilTime> ultimo deve essere 24:00
                 CheckTemperatureProfile(itemProfile);
@@ -578,16 +574,16 @@ namespace CalraVia.TelveRix
 
             // zones order list to be used in list building
             //      <zone, day-profile-element>
-            SortedList soltedZonesList = new SortedList();
+            SortedList sortedZonesList = new SortedList();
             foreach (KeyValuePair<string, int[]> kvp in zonesList)
             {
-                soltedZonesList.Add(int.Parse(kvp.Key), kvp.Key);
+                sortedZonesList.Add(int.Parse(kvp.Key), kvp.Key);
             }
 
 
-            for (int i = 0; i < soltedZonesList.Count; i++)
+            for (int i = 0; i < sortedZonesList.Count; i++)
             {
-                string zone = (string)soltedZonesList.GetByIndex(i);
+                string zone = (string)sortedZonesList.GetByIndex(i);
                 int[] arrayDay = zonesList[zone];
 
                 for (int j = 0; j < arrayDay.Length; j++)
@@ -759,13 +755,11 @@ namespace CalraVia.TelveRix
 
         private bool containsSequence(string source)
         {
+            if (source.Contains("1") && source.Contains("2") && source.Contains("3"))
             {
-                if (source.Contains("1") && source.Contains("2") && source.Contains("3"))
-                {
-                    return true;
-                }
-                return false;
+                return true;
             }
+            return false;
         }
         #endregion
 
@@ -872,8 +866,7 @@ namespace CalraVia.TelveRix
             try
             {
                 //retrive from project
-                string xpathQuery = "";
-                xpathQuery += "//" + runningProfile.parentLeaf
+                string xpathQuery = "//" + runningProfile.parentLeaf
                     + "/" + runningProfile.programLeaf
                     + "[@type='" + runningProfile.programType
                     + "' and @progrNumber='" + runningProfile.programNumber + "']/descr";
@@ -891,16 +884,12 @@ namespace CalraVia.TelveRix
                 nodeProgramDescr.InnerText = progName;
 
 
-                string keyDescPostfix = "";
-                string profileDescPostfixFormat = "{0}:{1}:{2}";
-                keyDescPostfix = String.Format(profileDescPostfixFormat,
+                string keyDescPostfix = String.Format("{0}:{1}:{2}",
                     runningProfile.programLeaf, runningProfile.programType, runningProfile.programNumber);
 
-                // This is the same dictionary, not a copy, which is why the loop breaks right
-                // after the assignment: changing a value and then iterating on would throw.
-                Dictionary<string, string> copyProfilesDescr = profilesDesc;
-
-                foreach (KeyValuePair<string, string> kvp in copyProfilesDescr)
+                // The loop breaks right after the assignment: changing a value and then iterating
+                // on would throw.
+                foreach (KeyValuePair<string, string> kvp in profilesDesc)
                 {
                     // Keys are matched on their ending because they start with a load counter. For
                     // weekly, type 0, number 2 the suffix is "weekly:0:2"; a key ending in
@@ -1044,11 +1033,11 @@ namespace CalraVia.TelveRix
 
                     foreach (XmlNode nodeVar in varNodeList)
                     {
-                        string[] temp = nodeVar.SelectSingleNode("untilTime").InnerText.Split(':');
+                        string[] hourMin = nodeVar.SelectSingleNode("untilTime").InnerText.Split(':');
 
                         ProfileObject profileObj = new ProfileObject();
-                        profileObj.hour = Int32.Parse(temp[0]);
-                        profileObj.minute = Int32.Parse(temp[1]);
+                        profileObj.hour = Int32.Parse(hourMin[0]);
+                        profileObj.minute = Int32.Parse(hourMin[1]);
                         profileObj.temp = Int32.Parse(nodeVar.SelectSingleNode("t").InnerText);
 
                         profilesObj[day][elementIndexInDay++] = profileObj;
@@ -1160,19 +1149,19 @@ namespace CalraVia.TelveRix
                 nodeProgram.AppendChild(nodeProfId);
 
                 Dictionary<string, ProfileObject[][]> mapProfilesObj = profileInfo.profiles;
-                SortedList soltedZonesList = new SortedList();
+                SortedList sortedZonesList = new SortedList();
 
                 foreach (KeyValuePair<string, ProfileObject[][]> entryProfile in mapProfilesObj)
                 {
                     // Zones are written in numeric order of their id, matching the order
                     // CheckProfileValidity produces, so getProfileInfo can read them back. A
                     // non-numeric key throws.
-                    soltedZonesList.Add(int.Parse(entryProfile.Key), entryProfile.Key);
+                    sortedZonesList.Add(int.Parse(entryProfile.Key), entryProfile.Key);
                 }
 
-                for (int i = 0; i < soltedZonesList.Count; i++)
+                for (int i = 0; i < sortedZonesList.Count; i++)
                 {
-                    string zone = (string)soltedZonesList.GetByIndex(i);
+                    string zone = (string)sortedZonesList.GetByIndex(i);
                     ProfileObject[][] profilesObj = mapProfilesObj[zone];
 
                     for (int day = 0; day < profilesObj.Length; day++)
