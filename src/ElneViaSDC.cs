@@ -32,12 +32,12 @@ namespace CalraVia.TelveRix
         private Dictionary<string, ProgramInfo> programmaClick = new Dictionary<string, ProgramInfo>();
         private System.Xml.XmlDocument XmlDoc;
 
-        private XMLComponent xp = XMLComponent.Instance;
-        private CommonResources cr = CommonResources.Instance;
+        private XMLComponent xmlComponent = XMLComponent.Instance;
+        private CommonResources commonResources = CommonResources.Instance;
         private bool prjExist;
-        private ThermoContainerView wpd = null;
-        private ThermoContainerView wpdSingleDay = null;
-        private ProgramInfo pm = null;
+        private ThermoContainerView allViewsContainer = null;
+        private ThermoContainerView singleViewContainer = null;
+        private ProgramInfo selectedProgram = null;
 
         private string _xmlFilename = "";
         private WPFContainer myWPFControl = new WPFContainer();
@@ -81,8 +81,8 @@ namespace CalraVia.TelveRix
                 // XMLComponent is a shared instance, so these handlers stay attached until Dispose
                 // removes them; removing a new delegate works because delegates with the same
                 // target and method compare equal.
-                xp.notifySave += new XMLComponent.NotifySaveHandler(RaiseProjectModified);
-                xp.notifyChangeName += new XMLComponent.NotifyChangeNameHandler(RaiseLinkedPropertyChanged);
+                xmlComponent.notifySave += new XMLComponent.NotifySaveHandler(RaiseProjectModified);
+                xmlComponent.notifyChangeName += new XMLComponent.NotifyChangeNameHandler(RaiseLinkedPropertyChanged);
             }
             catch (Exception ex)
             {
@@ -97,9 +97,9 @@ namespace CalraVia.TelveRix
 
             try
             {
-                cr.logger = _logger;
-                cr.themeParser = _themeParser;
-                cr.InitializeDictionay();
+                commonResources.logger = _logger;
+                commonResources.themeParser = _themeParser;
+                commonResources.InitializeDictionay();
             }
             catch (Exception ex)
             {
@@ -113,18 +113,18 @@ namespace CalraVia.TelveRix
 
         /// <summary>
         /// Forwards a link rename from the XML component to the host. A nodeId that is not an
-        /// integer is replaced by the selected program's LinkedToNode, so pm must already be set by
-        /// a NodeClicked event, otherwise the access throws and the failure is logged and rethrown.
+        /// integer is replaced by the selected program's LinkedToNode, so selectedProgram must
+        /// already be set by a NodeClicked event, otherwise the access throws and the failure is
+        /// logged and rethrown.
         /// </summary>
         private void RaiseLinkedPropertyChanged(object sender, string nodeId, string value)
         {
             try
             {
                 Int32 i;
-                bool res = Int32.TryParse(nodeId, out i);
-                if (!res)
+                if (!Int32.TryParse(nodeId, out i))
                 {
-                    nodeId = pm.LinkedToNode.ToString();
+                    nodeId = selectedProgram.LinkedToNode.ToString();
                 }
 
                 this.RaiseLinkedPropertyChangedEvent(nodeId, value);
@@ -221,11 +221,11 @@ namespace CalraVia.TelveRix
                 this.XmlDoc = projectXml;
                 // Order matters: the XML component needs the document before the zone check,
                 // program names and level modes can be read from it.
-                this.xp.SetProjectXML(projectXml);
+                this.xmlComponent.SetProjectXML(projectXml);
                 InitializeXmlFilename(_xmlFilename);
-                xp.InitProgramNames();
+                xmlComponent.InitProgramNames();
                 // Recalculates how many levels the programs have after the project is loaded.
-                xp.LevelsModeUpdate(); //call that method to update the number of levels of programs.
+                xmlComponent.LevelsModeUpdate(); //call that method to update the number of levels of programs.
             }
             else
             {
@@ -247,11 +247,10 @@ namespace CalraVia.TelveRix
             Localize.TelveRixResourceManager = ElneViaUtility.GetResourceManager(langCode);
             Localize.TelveRixResourceManager.TextID = this.TextId;
 
-            if (wpd != null)
-                wpd = null;
+            allViewsContainer = null;
 
-            cr.InitializeDictionay();
-            xp.InitProgramNames();
+            commonResources.InitializeDictionay();
+            xmlComponent.InitProgramNames();
             reloadConf();
             this.Redraw();
         }
@@ -269,7 +268,7 @@ namespace CalraVia.TelveRix
             try
             {
                 _logger.Log("ElneViaTest init call");
-                this.TheWPFControl = (System.Windows.Controls.UserControl)myWPFControl;
+                this.TheWPFControl = myWPFControl;
             }
             catch (Exception Ex)
             {
@@ -285,9 +284,7 @@ namespace CalraVia.TelveRix
 
         private void InitializeXmlFilename(string xmlfilename)
         {
-            Dictionary<string, string> chk = new Dictionary<string, string>();
-            chk = xp.CheckZones(_basePath, xmlfilename);
-            InitSDCConfigParam(chk);
+            InitSDCConfigParam(xmlComponent.CheckZones(_basePath, xmlfilename));
         }
 
         void InitSDCConfigParam(Dictionary<string, string> dict)
@@ -295,9 +292,9 @@ namespace CalraVia.TelveRix
             try
             {
                 // dayOffset comes from the zone check. A missing key gives "0", and a value that
-                // is not a number leaves cr.dayOffSet unchanged because the parse exception is
-                // swallowed.
-                cr.dayOffSet = Int32.Parse(InitValue(dict, "dayOffset", "0"));
+                // is not a number leaves commonResources.dayOffSet unchanged because the parse
+                // exception is swallowed.
+                commonResources.dayOffSet = Int32.Parse(InitValue(dict, "dayOffset", "0"));
             }
             catch (Exception exc)
             {
@@ -344,8 +341,8 @@ namespace CalraVia.TelveRix
         /// </summary>
         public override void Dispose()
         {
-            xp.notifySave -= new XMLComponent.NotifySaveHandler(RaiseProjectModified);
-            xp.notifyChangeName -= new XMLComponent.NotifyChangeNameHandler(RaiseLinkedPropertyChanged);
+            xmlComponent.notifySave -= new XMLComponent.NotifySaveHandler(RaiseProjectModified);
+            xmlComponent.notifyChangeName -= new XMLComponent.NotifyChangeNameHandler(RaiseLinkedPropertyChanged);
         }
         #endregion
 
@@ -386,28 +383,28 @@ namespace CalraVia.TelveRix
         {
             // A "weekend" program leaf (compared ignoring case) resets the shared day list to the
             // single entry "0", and this happens before the view is built from it.
-            if ((pm != null) && (0 == String.Compare(pm.ProgramLeaf, "weekend", true)))
+            if ((selectedProgram != null) && (0 == String.Compare(selectedProgram.ProgramLeaf, "weekend", true)))
             {
                 CommonResources.Instance.dayList.Clear();
                 CommonResources.Instance.dayList.Add("0");
             }
-            if (pm != null)
+            if (selectedProgram != null)
             {
-                switch (pm.ViewMode)
+                switch (selectedProgram.ViewMode)
                 {
                     // The full-week container is built once and then reconfigured in place;
-                    // ChangeLanguage sets wpd to null so the next call builds it again with the
-                    // new strings.
+                    // ChangeLanguage sets allViewsContainer to null so the next call builds it again
+                    // with the new strings.
                     case "allViews":
-                        if (wpd == null)
+                        if (allViewsContainer == null)
                         {
-                            wpd = new ThermoContainerView(xp.getProfileInfo(pm), pm, CommonResources.theExternalWindow);
+                            allViewsContainer = new ThermoContainerView(xmlComponent.getProfileInfo(selectedProgram), selectedProgram, CommonResources.theExternalWindow);
                         }
                         else
                         {
-                            wpd.ChangeConfiguration(xp.getProfileInfo(pm), pm);
+                            allViewsContainer.ChangeConfiguration(xmlComponent.getProfileInfo(selectedProgram), selectedProgram);
                         }
-                        myWPFControl.setUserControl(wpd);                  
+                        myWPFControl.setUserControl(allViewsContainer);                  
                         break;
                     case "Days":
                     case "Zones":
@@ -415,8 +412,8 @@ namespace CalraVia.TelveRix
                     case "zones/days":
                             // Day and zone views get a new container on every call and are never
                             // reused.
-                            wpdSingleDay = new ThermoContainerView(xp.getProfileInfo(pm), pm, CommonResources.theExternalWindow);
-                            myWPFControl.setUserControl(wpdSingleDay);
+                            singleViewContainer = new ThermoContainerView(xmlComponent.getProfileInfo(selectedProgram), selectedProgram, CommonResources.theExternalWindow);
+                            myWPFControl.setUserControl(singleViewContainer);
                         break;
                 }
             }
@@ -447,19 +444,19 @@ namespace CalraVia.TelveRix
                 case "NodeClicked":
                     // The project document is written to xmlPrj.xml under the base path before the
                     // new node is read, so edits made under the previous program are on disk
-                    // before pm changes.
-                    xp.saveDocProject(_basePath + @"\xmlPrj.xml");
+                    // before selectedProgram changes.
+                    xmlComponent.saveDocProject(_basePath + @"\xmlPrj.xml");
                     nodeID = (string)parameters["selectedNode"];
                     try
                     {
                         // selectedNode must be an integer string. On a parse or lookup failure the
-                        // exception is only logged, pm keeps its previous value and the view is
-                        // not rebuilt.
-                        pm = xp.getProgramInfo(Int32.Parse(nodeID));
+                        // exception is only logged, selectedProgram keeps its previous value and the
+                        // view is not rebuilt.
+                        selectedProgram = xmlComponent.getProgramInfo(Int32.Parse(nodeID));
                         CommonResources.Instance.InitializeDictionay();
 
-                        _logger.Log(Localize.GetString("changeProgram") + pm.ViewMode);
-                        _logger.Log(Localize.GetString("changeView") + pm.DefaultView);
+                        _logger.Log(Localize.GetString("changeProgram") + selectedProgram.ViewMode);
+                        _logger.Log(Localize.GetString("changeView") + selectedProgram.DefaultView);
 
                         reloadConf();
 
