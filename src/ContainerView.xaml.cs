@@ -60,7 +60,7 @@ namespace CalraVia.TelveRix
         Button dayzoneBtn = new Button();
         Button zonedayBtn = new Button();
         Telerik.Windows.Controls.Label lblBtn = new Telerik.Windows.Controls.Label();
-        private ProgramInfo _pm = null;
+        private ProgramInfo _programInfo = null;
 
         private bool isAnUpdate = false;
         private ExternalWindow theExternalWindow = null;
@@ -92,16 +92,16 @@ namespace CalraVia.TelveRix
             InitThermoContainerView(profileInfo, view, defaultView);
         }
 
-        public ThermoContainerView(ProfileInfo profileInfo, ProgramInfo pm, ExternalWindow externalWindow)
+        public ThermoContainerView(ProfileInfo profileInfo, ProgramInfo programInfo, ExternalWindow externalWindow)
         {
             theExternalWindow = externalWindow;
-            IntiThermoContainerViewCall(profileInfo, pm);
+            IntiThermoContainerViewCall(profileInfo, programInfo);
         }
 
-        public void ChangeConfiguration(ProfileInfo profileInfo, ProgramInfo pm)
+        public void ChangeConfiguration(ProfileInfo profileInfo, ProgramInfo programInfo)
         {
             isAnUpdate = true;
-            IntiThermoContainerViewCall(profileInfo, pm);
+            IntiThermoContainerViewCall(profileInfo, programInfo);
 
         }
 
@@ -109,17 +109,17 @@ namespace CalraVia.TelveRix
         /// When the program has no DefaultView, ViewMode is used as both the allowed view and the
         /// initial view.
         /// </summary>
-        private void IntiThermoContainerViewCall(ProfileInfo profileInfo, ProgramInfo pm)
+        private void IntiThermoContainerViewCall(ProfileInfo profileInfo, ProgramInfo programInfo)
         {
-            _pm = pm;
+            _programInfo = programInfo;
 
-            if (pm.DefaultView == null)
+            if (programInfo.DefaultView == null)
             {
-                InitThermoContainerView(profileInfo, pm.ViewMode, pm.ViewMode);
+                InitThermoContainerView(profileInfo, programInfo.ViewMode, programInfo.ViewMode);
             }
             else
             {
-                InitThermoContainerView(profileInfo, pm.ViewMode, pm.DefaultView);
+                InitThermoContainerView(profileInfo, programInfo.ViewMode, programInfo.DefaultView);
             }
         }
 
@@ -151,8 +151,8 @@ namespace CalraVia.TelveRix
                 throw new Exception();
             // The constructors without program info name the running program by its leaf, type
             // and number, with no pattern of its own for the name.
-            if (_pm == null)
-                _pm = new ProgramInfo(_profileInfo.parentLeaf, _profileInfo.programLeaf, _profileInfo.programType, _profileInfo.programNumber) { RegExp = "" };
+            if (_programInfo == null)
+                _programInfo = new ProgramInfo(_profileInfo.parentLeaf, _profileInfo.programLeaf, _profileInfo.programType, _profileInfo.programNumber) { RegExp = "" };
 
             this.InitializeComponent();
 
@@ -195,11 +195,11 @@ namespace CalraVia.TelveRix
         {
             // A "weekend" program (case-insensitive) shows its localized category name and cannot
             // be edited. No Enter handler is attached in this branch.
-            if (String.Compare(_pm.ProgramLeaf, "weekend", true) == 0)
+            if (String.Compare(_programInfo.ProgramLeaf, "weekend", true) == 0)
             {
                 try
                 {
-                    this.textProgramName.Text = Localize.GetString(_pm.CategoryTag);
+                    this.textProgramName.Text = Localize.GetString(_programInfo.CategoryTag);
                 }
                 catch (Exception)
                 {
@@ -246,8 +246,8 @@ namespace CalraVia.TelveRix
 
             try
             {
-                this.lblHelpTitle.Content = Localize.GetString(_pm.CategoryTag);
-                this.lblHelpMessage.Text = Localize.GetString(_pm.CategoryTagCom);
+                this.lblHelpTitle.Content = Localize.GetString(_programInfo.CategoryTag);
+                this.lblHelpMessage.Text = Localize.GetString(_programInfo.CategoryTagCom);
             }
             catch (Exception)
             {
@@ -276,14 +276,14 @@ namespace CalraVia.TelveRix
             this.dayBtn.Width = smallBtnWidth;
             // An Image element can have only one visual parent, so each resource image belongs to
             // exactly one button.
-            this.dayBtn.Content = (System.Windows.Controls.Image)this.Resources["icoDay"];
+            this.dayBtn.Content = this.Resources["icoDay"];
             this.dayBtn.ToolTip = Localize.GetString("tipBtnDay");
             this.dayBtn.Click += new RoutedEventHandler(dayBtn_Click);
             toolBarPanel.Children.Add(this.dayBtn);
 
             this.zoneBtn.Height = smallBtnHeight;
             this.zoneBtn.Width = smallBtnWidth;
-            this.zoneBtn.Content = (System.Windows.Controls.Image)this.Resources["icoZone"];
+            this.zoneBtn.Content = this.Resources["icoZone"];
             this.zoneBtn.ToolTip = Localize.GetString("tipBtnZone");
             this.zoneBtn.Click += new RoutedEventHandler(znBtn_Click);
             toolBarPanel.Children.Add(this.zoneBtn);
@@ -291,13 +291,13 @@ namespace CalraVia.TelveRix
             this.dayzoneBtn.Height = smallBtnHeight;
             this.dayzoneBtn.Width = smallBtnWidth;
             this.dayzoneBtn.ToolTip = Localize.GetString("tipBtnDayZone");
-            this.dayzoneBtn.Content = (System.Windows.Controls.Image)this.Resources["icoDayZone"];
+            this.dayzoneBtn.Content = this.Resources["icoDayZone"];
             this.dayzoneBtn.Click += new RoutedEventHandler(dayznBtn_Click);
             toolBarPanel.Children.Add(this.dayzoneBtn);
 
             this.zonedayBtn.Height = smallBtnHeight;
             this.zonedayBtn.Width = smallBtnWidth;
-            this.zonedayBtn.Content = (System.Windows.Controls.Image)this.Resources["icoZoneDay"];;
+            this.zonedayBtn.Content = this.Resources["icoZoneDay"];
             this.zonedayBtn.ToolTip = Localize.GetString("tipBtnZoneDay");
             this.zonedayBtn.Click += new RoutedEventHandler(zndayBtn_Click);
             toolBarPanel.Children.Add(this.zonedayBtn);
@@ -307,7 +307,7 @@ namespace CalraVia.TelveRix
             this.lblBtn.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             this.lblBtn.FontSize = 14;
 
-            toolBarPanel.Children.Add((UIElement)this.lblBtn);
+            toolBarPanel.Children.Add(this.lblBtn);
 
             toolBarPanel.SetValue(Grid.RowProperty, 0);
             toolBarPanel.SetValue(Grid.ColumnProperty, 0);
@@ -451,7 +451,7 @@ namespace CalraVia.TelveRix
 
             ThermoContainerView.visualTip.Title = title;
 
-            vtp.SetVisualTip((Object)MessageLevel.Error, ThermoContainerView.visualTip);
+            vtp.SetVisualTip(MessageLevel.Error, ThermoContainerView.visualTip);
 
             
             System.Drawing.Rectangle bounds = new System.Drawing.Rectangle();
@@ -486,7 +486,7 @@ namespace CalraVia.TelveRix
 
             List<String> regExps = new List<String>();
             regExps.AddRange(CommonResources.Instance.localizeList);
-            regExps.Add(_pm.RegExp);
+            regExps.Add(_programInfo.RegExp);
 
             foreach (String s in regExps)
             {
@@ -674,7 +674,7 @@ namespace CalraVia.TelveRix
                                 }
                                 else
                                 {
-                                    DayViews dv = new DayViews( CommonResources.Instance.dayList[this.tabCtrlProgramView.SelectedIndex].ToString(), theExternalWindow);
+                                    DayViews dv = new DayViews( CommonResources.Instance.dayList[this.tabCtrlProgramView.SelectedIndex], theExternalWindow);
                                     dv.notifyChange += new NotifyChangeHandler(w_notifyChange);
                                     ti.Content = dv.getUiEl();
                                     dayViewList[int.Parse(CommonResources.Instance.dayList[this.tabCtrlProgramView.SelectedIndex])] = dv;
@@ -717,7 +717,7 @@ namespace CalraVia.TelveRix
                             else
                             {
                                 //Aggiorna una tab della vista zone se si sono fatte modifiche su una tab di questa vista
-                                ZoneViews zv = new ZoneViews(CommonResources.Instance.zoneList[this.tabCtrlProgramView.SelectedIndex].ToString(), theExternalWindow);
+                                ZoneViews zv = new ZoneViews(CommonResources.Instance.zoneList[this.tabCtrlProgramView.SelectedIndex], theExternalWindow);
                                 zv.notifyChange += new NotifyChangeHandler(w_notifyChange);
                                 ti.Content = zv.getUiEl();
                                 zoneViewList[this.tabCtrlProgramView.SelectedIndex] = zv;
