@@ -32,10 +32,10 @@ namespace CalraVia.TelveRix
         ListBox lstZone = new ListBox();
         ListBox lstDays = new ListBox();
 
-        Button r1c1 = new Button();
-        Button r1c2 = new Button();
-        Button r1c3 = new Button();
-        Button r1c4 = new Button();
+        Button editBtn = new Button();
+        Button copyToZoneBtn = new Button();
+        Button copyToDayBtn = new Button();
+        Button copyToProgramBtn = new Button();
 
         List<ElneViaProfileControl> selectedProfileControl = new List<ElneViaProfileControl>();
         Dictionary<String, ElneViaProfileControl> arrayObjThermo = new Dictionary<String, ElneViaProfileControl>();
@@ -94,25 +94,25 @@ namespace CalraVia.TelveRix
             StackPanel spanel = new StackPanel();
             spanel.Orientation = Orientation.Horizontal;
 
-            r1c1.Width = widthMinCell;
-            r1c1.Content = Localize.GetString("edit");
-            spanel.Children.Add(r1c1);
-            r1c1.Click += applyEdit_Click;
+            editBtn.Width = widthMinCell;
+            editBtn.Content = Localize.GetString("edit");
+            spanel.Children.Add(editBtn);
+            editBtn.Click += applyEdit_Click;
 
-            r1c2.Width = widthMinCell;
-            r1c2.Content = Localize.GetString("cpToZone");
-            spanel.Children.Add(r1c2);
-            r1c2.Click += applyToZone_Click;
+            copyToZoneBtn.Width = widthMinCell;
+            copyToZoneBtn.Content = Localize.GetString("cpToZone");
+            spanel.Children.Add(copyToZoneBtn);
+            copyToZoneBtn.Click += applyToZone_Click;
 
-            r1c3.Width = widthMinCell;
-            r1c3.Content = Localize.GetString("cpToDay");
-            spanel.Children.Add(r1c3);
-            r1c3.Click += applyToDay_Click;
+            copyToDayBtn.Width = widthMinCell;
+            copyToDayBtn.Content = Localize.GetString("cpToDay");
+            spanel.Children.Add(copyToDayBtn);
+            copyToDayBtn.Click += applyToDay_Click;
 
-            r1c4.Width = widthMinCell;
-            r1c4.Content = Localize.GetString("cpToProg");
-            spanel.Children.Add(r1c4);
-            r1c4.Click += applyToProgram_Click;
+            copyToProgramBtn.Width = widthMinCell;
+            copyToProgramBtn.Content = Localize.GetString("cpToProg");
+            spanel.Children.Add(copyToProgramBtn);
+            copyToProgramBtn.Click += applyToProgram_Click;
 
             //Aggiungo al GridView lo stackpanel di apply
             spanel.SetValue(Grid.ColumnProperty, 0);
@@ -430,9 +430,9 @@ namespace CalraVia.TelveRix
         /// <param name="flag"></param>
         private void ButtonEnable(bool flag)
         {
-            r1c1.SetValue(Button.IsEnabledProperty, flag);
-            r1c2.SetValue(Button.IsEnabledProperty, false);
-            r1c3.SetValue(Button.IsEnabledProperty, false);
+            editBtn.SetValue(Button.IsEnabledProperty, flag);
+            copyToZoneBtn.SetValue(Button.IsEnabledProperty, false);
+            copyToDayBtn.SetValue(Button.IsEnabledProperty, false);
         }
 
         /// <summary>
@@ -443,10 +443,10 @@ namespace CalraVia.TelveRix
         /// </summary>
         private void memButtonState()
         {
-            buttonOldState[0] = r1c1.IsEnabled;
-            buttonOldState[1] = r1c2.IsEnabled;
-            buttonOldState[2] = r1c3.IsEnabled;
-            buttonOldState[3] = r1c4.IsEnabled;
+            buttonOldState[0] = editBtn.IsEnabled;
+            buttonOldState[1] = copyToZoneBtn.IsEnabled;
+            buttonOldState[2] = copyToDayBtn.IsEnabled;
+            buttonOldState[3] = copyToProgramBtn.IsEnabled;
         }
 
         private void blockButtonState()
@@ -468,10 +468,10 @@ namespace CalraVia.TelveRix
             // Any array that does not hold exactly four entries is ignored, and the buttons are
             // left unchanged.
             if (array.Count() != 4) return;
-            r1c1.SetValue(Button.IsEnabledProperty, array[0]);
-            r1c2.SetValue(Button.IsEnabledProperty, array[1]);
-            r1c3.SetValue(Button.IsEnabledProperty, array[2]);
-            r1c4.SetValue(Button.IsEnabledProperty, array[3]);
+            editBtn.SetValue(Button.IsEnabledProperty, array[0]);
+            copyToZoneBtn.SetValue(Button.IsEnabledProperty, array[1]);
+            copyToDayBtn.SetValue(Button.IsEnabledProperty, array[2]);
+            copyToProgramBtn.SetValue(Button.IsEnabledProperty, array[3]);
         }
 
         //CALLBACK DEL PANEL CHE CONTIENE I GIORNI SELEZIONATI
@@ -498,9 +498,9 @@ namespace CalraVia.TelveRix
                 
                 // Selecting a whole day leaves only copy-to-day enabled. Copy-to-program keeps
                 // whatever state it had.
-                r1c1.IsEnabled = false;
-                r1c2.IsEnabled = false;
-                r1c3.IsEnabled = true;
+                editBtn.IsEnabled = false;
+                copyToZoneBtn.IsEnabled = false;
+                copyToDayBtn.IsEnabled = true;
             }
         }
 
@@ -526,9 +526,9 @@ namespace CalraVia.TelveRix
                     setSelection(profileCtrl, true);
                 }
 
-                r1c1.IsEnabled = false;
-                r1c2.IsEnabled = true;
-                r1c3.IsEnabled = false;
+                editBtn.IsEnabled = false;
+                copyToZoneBtn.IsEnabled = true;
+                copyToDayBtn.IsEnabled = false;
             }
         }
 

@@ -39,10 +39,10 @@ namespace CalraVia.TelveRix
         Dictionary<string, ElneViaProfileControl> arrayObjThermo = new Dictionary<string, ElneViaProfileControl>();
         Dictionary<ListBoxItem, string> dictListItem = new Dictionary<ListBoxItem, string>();
 
-        Button r1c1 = new Button();
-        Button r1c2 = new Button();
-        Button r1c3 = new Button();
-        Button r1c4 = new Button();
+        Button editBtn = new Button();
+        Button copyProfileToDayBtn = new Button();
+        Button copyToZoneBtn = new Button();
+        Button copyToProgramBtn = new Button();
 
         bool[] buttonOldState = new bool[4];
 
@@ -89,25 +89,25 @@ namespace CalraVia.TelveRix
             StackPanel stack1 = new StackPanel();
             stack1.Orientation = Orientation.Horizontal;
 
-            r1c1.Width = buttonWidth;
-            r1c1.Content = Localize.GetString("edit");
-            stack1.Children.Add(r1c1);
-            r1c1.Click += new RoutedEventHandler(applyEdit_Click);
+            editBtn.Width = buttonWidth;
+            editBtn.Content = Localize.GetString("edit");
+            stack1.Children.Add(editBtn);
+            editBtn.Click += new RoutedEventHandler(applyEdit_Click);
 
-            r1c2.Width = buttonWidth;
-            r1c2.Content = Localize.GetString("cpProfToDay");
-            stack1.Children.Add(r1c2);
-            r1c2.Click += new RoutedEventHandler(applyProfileToDay_Click);
+            copyProfileToDayBtn.Width = buttonWidth;
+            copyProfileToDayBtn.Content = Localize.GetString("cpProfToDay");
+            stack1.Children.Add(copyProfileToDayBtn);
+            copyProfileToDayBtn.Click += new RoutedEventHandler(applyProfileToDay_Click);
 
-            r1c3.Width = buttonWidth;
-            r1c3.Content = Localize.GetString("cpToZone");
-            stack1.Children.Add(r1c3);
-            r1c3.Click += new RoutedEventHandler(applyToZone_Click);
+            copyToZoneBtn.Width = buttonWidth;
+            copyToZoneBtn.Content = Localize.GetString("cpToZone");
+            stack1.Children.Add(copyToZoneBtn);
+            copyToZoneBtn.Click += new RoutedEventHandler(applyToZone_Click);
 
-            r1c4.Width = buttonWidth;
-            r1c4.Content = Localize.GetString("cpToProg");
-            stack1.Children.Add(r1c4);
-            r1c4.Click += new RoutedEventHandler(applyToProgram_Click);
+            copyToProgramBtn.Width = buttonWidth;
+            copyToProgramBtn.Content = Localize.GetString("cpToProg");
+            stack1.Children.Add(copyToProgramBtn);
+            copyToProgramBtn.Click += new RoutedEventHandler(applyToProgram_Click);
 
             stack1.SetValue(Grid.ColumnProperty, 0);
             stack1.SetValue(Grid.RowProperty, 1);
@@ -121,16 +121,16 @@ namespace CalraVia.TelveRix
 
         void ButtonEnable(bool flag)
         {
-            r1c1.SetValue(Button.IsEnabledProperty, flag);
-            r1c2.SetValue(Button.IsEnabledProperty, flag);
+            editBtn.SetValue(Button.IsEnabledProperty, flag);
+            copyProfileToDayBtn.SetValue(Button.IsEnabledProperty, flag);
         }
 
         void memButtonState()
         {
-            buttonOldState[0] = r1c1.IsEnabled;
-            buttonOldState[1] = r1c2.IsEnabled;
-            buttonOldState[2] = r1c3.IsEnabled;
-            buttonOldState[3] = r1c4.IsEnabled;
+            buttonOldState[0] = editBtn.IsEnabled;
+            buttonOldState[1] = copyProfileToDayBtn.IsEnabled;
+            buttonOldState[2] = copyToZoneBtn.IsEnabled;
+            buttonOldState[3] = copyToProgramBtn.IsEnabled;
         }
 
         void blockButtonState()
@@ -158,10 +158,10 @@ namespace CalraVia.TelveRix
             if (array.Count() != 4)
                 return;
 
-            r1c1.SetValue(Button.IsEnabledProperty, array[0]);
-            r1c2.SetValue(Button.IsEnabledProperty, array[1]);
-            r1c3.SetValue(Button.IsEnabledProperty, array[2]);
-            r1c4.SetValue(Button.IsEnabledProperty, array[3]);
+            editBtn.SetValue(Button.IsEnabledProperty, array[0]);
+            copyProfileToDayBtn.SetValue(Button.IsEnabledProperty, array[1]);
+            copyToZoneBtn.SetValue(Button.IsEnabledProperty, array[2]);
+            copyToProgramBtn.SetValue(Button.IsEnabledProperty, array[3]);
         }
 
         private void ItemsList_DragOver(object sender, DragEventArgs e)

@@ -37,10 +37,10 @@ namespace CalraVia.TelveRix
 		private ScrollViewer dayScroller = new ScrollViewer();
 		private ListBox lstZone = new ListBox();
 		private ListBox lstDays = new ListBox();
-		private Button r1c1 = new Button();
-		private Button r1c2 = new Button();
-		private Button r1c3 = new Button();
-		private Button r1c4 = new Button();
+		private Button editBtn = new Button();
+		private Button copyToZoneBtn = new Button();
+		private Button copyToDayBtn = new Button();
+		private Button copyToProgramBtn = new Button();
 		private ExternalWindow thermoProfileCtrlWindow;
 		private Grid _gridFillProfile;
 		private UIElement _profileGrid;
@@ -96,26 +96,26 @@ namespace CalraVia.TelveRix
 			StackPanel menuCopy = new StackPanel();
 			menuCopy.Orientation = Orientation.Horizontal;
 
-			r1c1.Width = larghezza;
-			r1c1.Content = Localize.GetString( "edit" );
-			menuCopy.Children.Add( r1c1 );
-			r1c1.Click += applyEdit_Click;
+			editBtn.Width = larghezza;
+			editBtn.Content = Localize.GetString( "edit" );
+			menuCopy.Children.Add( editBtn );
+			editBtn.Click += applyEdit_Click;
 
-			r1c2.Width = larghezza;
-			r1c2.Content = Localize.GetString( "cpToZone" );
-			menuCopy.Children.Add( r1c2 );
-			r1c2.Click += applyToZone_Click;
+			copyToZoneBtn.Width = larghezza;
+			copyToZoneBtn.Content = Localize.GetString( "cpToZone" );
+			menuCopy.Children.Add( copyToZoneBtn );
+			copyToZoneBtn.Click += applyToZone_Click;
 
-			r1c3.Width = larghezza;
-			r1c3.Content = Localize.GetString( "cpToDay" );
-			menuCopy.Children.Add( r1c3 );
-			r1c3.Click += applyToDay_Click;
+			copyToDayBtn.Width = larghezza;
+			copyToDayBtn.Content = Localize.GetString( "cpToDay" );
+			menuCopy.Children.Add( copyToDayBtn );
+			copyToDayBtn.Click += applyToDay_Click;
 
-			r1c4.Width = larghezza;
-			r1c4.Content = Localize.GetString( "cpToProg" );
+			copyToProgramBtn.Width = larghezza;
+			copyToProgramBtn.Content = Localize.GetString( "cpToProg" );
 
-			menuCopy.Children.Add( r1c4 );
-			r1c4.Click += applyToProgram_Click;
+			menuCopy.Children.Add( copyToProgramBtn );
+			copyToProgramBtn.Click += applyToProgram_Click;
 
 			menuCopy.SetValue( Grid.ColumnProperty, 0 );
 			menuCopy.SetValue( Grid.RowProperty, 1 );
@@ -417,18 +417,18 @@ namespace CalraVia.TelveRix
 		/// </summary>
 		private void ButtonEnable( bool flag )
 		{
-			r1c1.SetValue( System.Windows.Controls.Button.IsEnabledProperty, flag );
-			r1c2.SetValue( System.Windows.Controls.Button.IsEnabledProperty, false );
-			r1c3.SetValue( System.Windows.Controls.Button.IsEnabledProperty, false );
+			editBtn.SetValue( System.Windows.Controls.Button.IsEnabledProperty, flag );
+			copyToZoneBtn.SetValue( System.Windows.Controls.Button.IsEnabledProperty, false );
+			copyToDayBtn.SetValue( System.Windows.Controls.Button.IsEnabledProperty, false );
 		}
 
 		private void memButtonState()
 		{
 
-			buttonOldState[0] = r1c1.IsEnabled;
-			buttonOldState[1] = r1c2.IsEnabled;
-			buttonOldState[2] = r1c3.IsEnabled;
-			buttonOldState[3] = r1c4.IsEnabled;
+			buttonOldState[0] = editBtn.IsEnabled;
+			buttonOldState[1] = copyToZoneBtn.IsEnabled;
+			buttonOldState[2] = copyToDayBtn.IsEnabled;
+			buttonOldState[3] = copyToProgramBtn.IsEnabled;
 
 		}
 
@@ -452,18 +452,18 @@ namespace CalraVia.TelveRix
 		}
 
 		/// <summary>
-		/// Arrays that do not have exactly four entries are ignored, one entry per button from r1c1
-		/// to r1c4.
+		/// Arrays that do not have exactly four entries are ignored, one entry per button from editBtn
+		/// to copyToProgramBtn.
 		/// </summary>
 		private void setMemButtonState( bool[] array )
 		{
 			if( array.Count() != 4 )
 				return;
 
-			r1c1.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[0] );
-			r1c2.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[1] );
-			r1c3.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[2] );
-			r1c4.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[3] );
+			editBtn.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[0] );
+			copyToZoneBtn.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[1] );
+			copyToDayBtn.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[2] );
+			copyToProgramBtn.SetValue( System.Windows.Controls.Button.IsEnabledProperty, array[3] );
 		}
 
 
@@ -489,9 +489,9 @@ namespace CalraVia.TelveRix
 					setSelection( ctrl, true );
 				}
 				//abilito solo applica a giorno
-				r1c1.IsEnabled = false;
-				r1c2.IsEnabled = false;
-				r1c3.IsEnabled = true;
+				editBtn.IsEnabled = false;
+				copyToZoneBtn.IsEnabled = false;
+				copyToDayBtn.IsEnabled = true;
 			}
 		}
 
@@ -517,9 +517,9 @@ namespace CalraVia.TelveRix
 					setSelection( ctrl, true );
 				}
 				//abilito solo applica a zona
-				r1c1.IsEnabled = false;
-				r1c2.IsEnabled = true;
-				r1c3.IsEnabled = false;
+				editBtn.IsEnabled = false;
+				copyToZoneBtn.IsEnabled = true;
+				copyToDayBtn.IsEnabled = false;
 			}
 		}
 

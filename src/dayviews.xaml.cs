@@ -41,13 +41,13 @@ namespace CalraVia.TelveRix
         private Dictionary<string, ElneViaProfileControl> arrayObjThermo = new System.Collections.Generic.Dictionary<string, ElneViaProfileControl>();
 
         //menu buttons
-        private Button r1c1 = new Button();
-        private Button r1c2 = new Button();
-        private Button r1c3 = new Button();
-        private Button r1c4 = new Button();
+        private Button editBtn = new Button();
+        private Button copyProfileToZoneBtn = new Button();
+        private Button copyToDayBtn = new Button();
+        private Button copyToProgramBtn = new Button();
         /// <summary>
-        /// Enabled states of r1c1..r1c4, in that order, remembered while a dialog or pop-up is
-        /// open.
+        /// Enabled states of editBtn..copyToProgramBtn, in that order, remembered while a dialog or
+        /// pop-up is open.
         /// </summary>
         bool[] buttonOldState = new bool[4];
 
@@ -108,30 +108,30 @@ namespace CalraVia.TelveRix
             StackPanel buttonBar = new StackPanel();
             buttonBar.Orientation = System.Windows.Controls.Orientation.Horizontal;
 
-            r1c1.Width = buttonsWidth;
-            r1c1.Content = Localize.GetString("edit");
-            buttonBar.Children.Add(r1c1);
-            r1c1.Click += new RoutedEventHandler(applyEdit_Click);
+            editBtn.Width = buttonsWidth;
+            editBtn.Content = Localize.GetString("edit");
+            buttonBar.Children.Add(editBtn);
+            editBtn.Click += new RoutedEventHandler(applyEdit_Click);
 
-            r1c2.Width = buttonsWidth;
-            r1c2.Content = Localize.GetString("cpProfToZone");
-            buttonBar.Children.Add(r1c2);
-            r1c2.Click += new RoutedEventHandler(applyProfileToZone_Click);
+            copyProfileToZoneBtn.Width = buttonsWidth;
+            copyProfileToZoneBtn.Content = Localize.GetString("cpProfToZone");
+            buttonBar.Children.Add(copyProfileToZoneBtn);
+            copyProfileToZoneBtn.Click += new RoutedEventHandler(applyProfileToZone_Click);
 
             // Copy-to-day is offered only when the program has more than one day. Otherwise the
             // button object still exists and its state is still set, but it is never shown.
             if (CommonResources.Instance.dayList.Count() > 1)
             {
-                r1c3.Width = buttonsWidth;
-                r1c3.Content = Localize.GetString("cpToDay");
-                buttonBar.Children.Add(r1c3);
-                r1c3.Click += new RoutedEventHandler(applyToDay_Click);
+                copyToDayBtn.Width = buttonsWidth;
+                copyToDayBtn.Content = Localize.GetString("cpToDay");
+                buttonBar.Children.Add(copyToDayBtn);
+                copyToDayBtn.Click += new RoutedEventHandler(applyToDay_Click);
             }
 
-            r1c4.Width = buttonsWidth;
-            r1c4.Content = Localize.GetString("cpToProg");
-            buttonBar.Children.Add(r1c4);
-            r1c4.Click += new RoutedEventHandler(applyToProgram_Click);
+            copyToProgramBtn.Width = buttonsWidth;
+            copyToProgramBtn.Content = Localize.GetString("cpToProg");
+            buttonBar.Children.Add(copyToProgramBtn);
+            copyToProgramBtn.Click += new RoutedEventHandler(applyToProgram_Click);
 
 
             buttonBar.SetValue(System.Windows.Controls.Grid.ColumnProperty, 0);
@@ -152,16 +152,16 @@ namespace CalraVia.TelveRix
         /// </summary>
         private void ButtonEnable(bool flag)
         {
-            r1c1.SetValue(UIElement.IsEnabledProperty, flag);
-            r1c2.SetValue(UIElement.IsEnabledProperty, flag);
+            editBtn.SetValue(UIElement.IsEnabledProperty, flag);
+            copyProfileToZoneBtn.SetValue(UIElement.IsEnabledProperty, flag);
         }
 
         private void memButtonState()
         {
-            buttonOldState[0] = r1c1.IsEnabled;
-            buttonOldState[1] = r1c2.IsEnabled;
-            buttonOldState[2] = r1c3.IsEnabled;
-            buttonOldState[3] = r1c4.IsEnabled;
+            buttonOldState[0] = editBtn.IsEnabled;
+            buttonOldState[1] = copyProfileToZoneBtn.IsEnabled;
+            buttonOldState[2] = copyToDayBtn.IsEnabled;
+            buttonOldState[3] = copyToProgramBtn.IsEnabled;
         }
 
         /// <summary>
@@ -189,10 +189,10 @@ namespace CalraVia.TelveRix
             if (array.Count() != 4)
                 return;
 
-            r1c1.SetValue(UIElement.IsEnabledProperty, array[0]);
-            r1c2.SetValue(UIElement.IsEnabledProperty, array[1]);
-            r1c3.SetValue(UIElement.IsEnabledProperty, array[2]);
-            r1c4.SetValue(UIElement.IsEnabledProperty, array[3]);
+            editBtn.SetValue(UIElement.IsEnabledProperty, array[0]);
+            copyProfileToZoneBtn.SetValue(UIElement.IsEnabledProperty, array[1]);
+            copyToDayBtn.SetValue(UIElement.IsEnabledProperty, array[2]);
+            copyToProgramBtn.SetValue(UIElement.IsEnabledProperty, array[3]);
         }
 
         void ItemsList_DragOver(object sender, DragEventArgs e)
