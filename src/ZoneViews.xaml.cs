@@ -139,8 +139,8 @@ namespace CalraVia.TelveRix
 
             // A fresh bool[4] is all false, so this disables all four buttons after remembering
             // their states.
-            bool[] label = new bool[4];
-            setMemButtonState(label);
+            bool[] newState = new bool[4];
+            setMemButtonState(newState);
         }
 
         void restoreButtonState()
@@ -320,8 +320,7 @@ namespace CalraVia.TelveRix
                 {
                     blockButtonState();
 
-                    ApplyToSelect applyWin = null;
-                    applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.copyProfileToDay);
+                    ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.copyProfileToDay);
                     applyWin.ShowDialog();
                     // ShowDialog blocks until the dialog closes, so the closing logic is called
                     // directly here with null arguments.
@@ -349,8 +348,7 @@ namespace CalraVia.TelveRix
                     selectedProfileControl.Add(objTP.Value);
                 }
 
-                ApplyToSelect applyWin = null;
-                applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToZone);
+                ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToZone);
 
                 applyWin.ShowDialog();
                 applyWin_Closing(null, null);
@@ -371,10 +369,9 @@ namespace CalraVia.TelveRix
             {
                 blockButtonState();
 
-                ApplyToSelect applyWin = null;
                 // Passes the current selection, which can be empty because this button stays
                 // enabled without one.
-                applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToProgram);
+                ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToProgram);
                 
                 applyWin.ShowDialog();
                 applyWin_Closing(null, null);
@@ -410,16 +407,15 @@ namespace CalraVia.TelveRix
             {
                 for (int i = 0; i < ((ListBox)sender).SelectedItems.Count; i++)
                 {
-                    ListBoxItem item = (ListBoxItem)((ListBox)sender).SelectedItems[(int)i];
+                    ListBoxItem item = (ListBoxItem)((ListBox)sender).SelectedItems[i];
                     // Index 2 is the ElneViaProfileControl, the third child added in profileList.
-                    UIElement profileControl = ((Grid)item.Content).Children[2];
-                    ElneViaProfileControl prof = (ElneViaProfileControl)profileControl;
+                    ElneViaProfileControl prof = (ElneViaProfileControl)((Grid)item.Content).Children[2];
 
                     selectedProfileControl.Add(prof);
                 }
             }
 
-            ButtonEnable((((ListBox)sender).SelectedItems.Count > 0)) ;
+            ButtonEnable(((ListBox)sender).SelectedItems.Count > 0);
         }
 
         void updateProfileAndRefresh(ElneViaProfileControl destThermoProfile, ProfileObject[] sourceValue)
@@ -455,7 +451,7 @@ namespace CalraVia.TelveRix
                     {
                         // refreshTab is indexed by day: entry i lists the zones whose day i must
                         // be reloaded.
-                        ProfileObject[] profile = _profileInfo.profiles[tabGroup][(int)i];
+                        ProfileObject[] profile = _profileInfo.profiles[tabGroup][i];
                         arrayObjThermo[i.ToString()].setNewProfile(profile);
                     }
                 }
@@ -497,15 +493,13 @@ namespace CalraVia.TelveRix
             // Buttons stay blocked while the non-modal editor is open;
             // thermoProfileCtrlWindow_Hide restores them.
             blockButtonState();
-            string _zone = "";
-            string _day = "";
-            _day = profile.getValueDay();
-            _zone = profile.getValueZone();
+            string zoneName = profile.getValueZone();
+            string dayOfWeek = profile.getValueDay();
 
             // A separate editable control for the editor; the list shows its changes only once the
             // window is hidden.
             ElneViaProfileControl thermoProf = new ElneViaProfileControl(profile.getProfile(), true,profile.getProgramType());
-            thermoProf.setValues(CommonResources.Instance.setval(_day, "", _zone, "", XMLComponent.Instance.getRunningProfile().zoneDictionary[_zone]));
+            thermoProf.setValues(CommonResources.Instance.setval(dayOfWeek, "", zoneName, "", XMLComponent.Instance.getRunningProfile().zoneDictionary[zoneName]));
 
             // A handler is held at most once, even for an edit begun while the editor is open, and
             // removed in thermoProfileCtrlWindow_Hide whenever the window is hidden.
@@ -526,8 +520,7 @@ namespace CalraVia.TelveRix
 
 
             thermoProfileCtrlWindow.Init(thermoProf, labelDic);
-            int selectedDay = (int)profile.GetValue(Grid.RowProperty);
-            thermoProfileCtrlWindow.setWindowLabel(Localize.GetString("lblZone") + ": " + _profileInfo.zoneDictionary[_zone].Desc + " - " + Localize.GetString("lblDay") + ": " + CommonResources.Instance.dayOfWeek[int.Parse(_day)]);
+            thermoProfileCtrlWindow.setWindowLabel(Localize.GetString("lblZone") + ": " + _profileInfo.zoneDictionary[zoneName].Desc + " - " + Localize.GetString("lblDay") + ": " + CommonResources.Instance.dayOfWeek[int.Parse(dayOfWeek)]);
 
 
             // A theme failure is logged and the editor still opens.
@@ -556,9 +549,9 @@ namespace CalraVia.TelveRix
                 {
                     // Saved only when the profile has at most 13 entries: 13 gives 12 and is
                     // saved, 14 gives 13 and is skipped.
-                    if (((ElneViaProfileControl)((ExternalWindow)sender).getController()).getProfile().Count() - 1 <= 12)
+                    if (((ExternalWindow)sender).getController().getProfile().Count() - 1 <= 12)
                     {
-                        updateProfileAndRefresh((ElneViaProfileControl)((ExternalWindow)sender).getController(), ((ElneViaProfileControl)((ExternalWindow)sender).getController()).getProfile());
+                        updateProfileAndRefresh(((ExternalWindow)sender).getController(), ((ExternalWindow)sender).getController().getProfile());
                     }
                 }
             }

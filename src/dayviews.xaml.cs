@@ -139,10 +139,10 @@ namespace CalraVia.TelveRix
             gridTabItem.Children.Add(buttonBar);
 
 
-            UIElement radBarCode = profileList(day);
-            radBarCode.SetValue(System.Windows.Controls.Grid.ColumnProperty, 0);
-            radBarCode.SetValue(System.Windows.Controls.Grid.RowProperty, 0);
-            gridTabItem.Children.Add(radBarCode);
+            UIElement elList = profileList(day);
+            elList.SetValue(System.Windows.Controls.Grid.ColumnProperty, 0);
+            elList.SetValue(System.Windows.Controls.Grid.RowProperty, 0);
+            gridTabItem.Children.Add(elList);
 
         }
 
@@ -362,9 +362,7 @@ namespace CalraVia.TelveRix
                 {
                     selectedProfileControl.Add(item.Value);
                 }
-                ApplyToSelect applyWin = null;
-
-                applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToDay);
+                ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToDay);
 
                 // The dialog is modal. The closing handler is called directly once it returns,
                 // with null arguments.
@@ -387,9 +385,7 @@ namespace CalraVia.TelveRix
                 try
                 {
                     blockButtonState();
-                    ApplyToSelect applyWin = null;
-
-                    applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.copyProfileToZone);
+                    ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.copyProfileToZone);
                     applyWin.ShowDialog();
                     applyWin_Closing(null, null);
                 }
@@ -403,9 +399,8 @@ namespace CalraVia.TelveRix
             {
                 blockButtonState();
 
-                ApplyToSelect applyWin = null;
                 // Passes the current selection as it is, which may be empty.
-                applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToProgram);
+                ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToProgram);
                 applyWin.ShowDialog();
                 applyWin_Closing(null, null);
 
@@ -451,7 +446,7 @@ namespace CalraVia.TelveRix
                 }
             }
 
-            ButtonEnable((((ListBox)sender).SelectedItems.Count > 0) ? true : false);
+            ButtonEnable(((ListBox)sender).SelectedItems.Count > 0);
 
         }
 
@@ -599,7 +594,6 @@ namespace CalraVia.TelveRix
                 CommonResources.Instance.logger.Log("Errore chiamata THEMEPARSER : " + e);
             }
 
-            var rowTxt = profile.GetValue(Grid.RowProperty);
             thermoProfileCtrlWindow.setWindowLabel(Localize.GetString("lblZone") + ": " + _profileInfo.zoneDictionary[zoneName].Desc + " - "
                                                     + Localize.GetString("lblDay") + ": " + CommonResources.Instance.dayOfWeek[Int32.Parse(dayOfWeek)]);
             try
@@ -629,12 +623,12 @@ namespace CalraVia.TelveRix
                 thermoProfileCtrlWindow.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(thermoProfileCtrlWindow_Hide);
                 restoreButtonState();
 
-                if ((ElneViaProfileControl)thermoProfileCtrlWindow.getController() != null)
+                if (thermoProfileCtrlWindow.getController() != null)
                 {
                     // Saved only when the edited profile has at most 13 entries (Count - 1 <= 12).
                     // A longer one is not saved.
-                    if (((ElneViaProfileControl)thermoProfileCtrlWindow.getController()).getProfile().Count() - 1 <= 12)
-                        updateProfileAndRefresh((ElneViaProfileControl)thermoProfileCtrlWindow.getController(), ((ElneViaProfileControl)thermoProfileCtrlWindow.getController()).getProfile());
+                    if (thermoProfileCtrlWindow.getController().getProfile().Count() - 1 <= 12)
+                        updateProfileAndRefresh(thermoProfileCtrlWindow.getController(), thermoProfileCtrlWindow.getController().getProfile());
                 }
             }
             restoreButtonState();
