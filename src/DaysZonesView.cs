@@ -260,23 +260,23 @@ namespace CalraVia.TelveRix
                 row.Height = new GridLength(defHeigthRow, GridUnitType.Pixel);
                 profGrid.RowDefinitions.Add(row);
 
-                ListBoxItem itemCol = new ListBoxItem();
+                ListBoxItem itemDay = new ListBoxItem();
 
-                itemCol.HorizontalAlignment = HorizontalAlignment.Stretch;
-                itemCol.HorizontalContentAlignment = HorizontalAlignment.Stretch;
-                itemCol.VerticalAlignment = VerticalAlignment.Stretch;
-                itemCol.VerticalContentAlignment = VerticalAlignment.Stretch;
-                itemCol.Height = defHeigthRow;
+                itemDay.HorizontalAlignment = HorizontalAlignment.Stretch;
+                itemDay.HorizontalContentAlignment = HorizontalAlignment.Stretch;
+                itemDay.VerticalAlignment = VerticalAlignment.Stretch;
+                itemDay.VerticalContentAlignment = VerticalAlignment.Stretch;
+                itemDay.Height = defHeigthRow;
 
-                TextBlock dayTextCol = new TextBlock();
-                dayTextCol.Text = CommonResources.Instance.dayOfWeek[Int32.Parse(day)];
+                TextBlock dayText = new TextBlock();
+                dayText.Text = CommonResources.Instance.dayOfWeek[Int32.Parse(day)];
                 // The day header's Tag is the display name, so selecting or dragging a day must
                 // map the name back to an index with getIdDayFromDayName. Zone headers instead
                 // carry the zone key in their Tag.
-                dayTextCol.Tag = dayTextCol.Text;
-                dayTextCol.SetValue(Grid.ColumnProperty, 0);
-                dayTextCol.VerticalAlignment = VerticalAlignment.Center;
-                dayTextCol.HorizontalAlignment = HorizontalAlignment.Center;
+                dayText.Tag = dayText.Text;
+                dayText.SetValue(Grid.ColumnProperty, 0);
+                dayText.VerticalAlignment = VerticalAlignment.Center;
+                dayText.HorizontalAlignment = HorizontalAlignment.Center;
 
                 Rectangle colRect = new Rectangle();
                 colRect.SetValue(Grid.RowProperty, 0);
@@ -294,17 +294,17 @@ namespace CalraVia.TelveRix
 
                 colRect.StrokeThickness = 2;
 
-                Grid cellByDayTextCol = new Grid();
-                cellByDayTextCol.Children.Add(dayTextCol);
-                cellByDayTextCol.Children.Add(colRect);
+                Grid dayCell = new Grid();
+                dayCell.Children.Add(dayText);
+                dayCell.Children.Add(colRect);
 
-                itemCol.Content = cellByDayTextCol;
+                itemDay.Content = dayCell;
 
-                itemCol.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(List_PreviewMouseLeftButtonDown);
-                itemCol.PreviewMouseMove += new MouseEventHandler(List_MouseMove);
-                itemCol.Drop += new DragEventHandler(dragDay_Drop);
+                itemDay.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(List_PreviewMouseLeftButtonDown);
+                itemDay.PreviewMouseMove += new MouseEventHandler(List_MouseMove);
+                itemDay.Drop += new DragEventHandler(dragDay_Drop);
 
-                lstDays.Items.Add(itemCol);
+                lstDays.Items.Add(itemDay);
             }
 
             //Assegno alla lista di sinistra i conetnuti dei nomi delle righe
@@ -324,23 +324,23 @@ namespace CalraVia.TelveRix
                 col.Width = new GridLength(colDefWidth);
                 profGrid.ColumnDefinitions.Add(col);
 
-                ListBoxItem rowElement = new ListBoxItem();
+                ListBoxItem itemZone = new ListBoxItem();
 
-                rowElement.HorizontalAlignment = HorizontalAlignment.Stretch;
-                rowElement.HorizontalContentAlignment = HorizontalAlignment.Stretch;
-                rowElement.VerticalContentAlignment = VerticalAlignment.Stretch;
-                rowElement.VerticalAlignment = VerticalAlignment.Stretch;
-                rowElement.Width = colDefWidth;
-                rowElement.Height = rowDefHeigth;
+                itemZone.HorizontalAlignment = HorizontalAlignment.Stretch;
+                itemZone.HorizontalContentAlignment = HorizontalAlignment.Stretch;
+                itemZone.VerticalContentAlignment = VerticalAlignment.Stretch;
+                itemZone.VerticalAlignment = VerticalAlignment.Stretch;
+                itemZone.Width = colDefWidth;
+                itemZone.Height = rowDefHeigth;
 
-                TextBlock dayTextRow = new TextBlock();
-                dayTextRow.Text = item.Value.Desc;
-                // The zone key, not the description, is what returnValue gives back. The zone key
+                TextBlock zoneText = new TextBlock();
+                zoneText.Text = item.Value.Desc;
+                // The zone key, not the description, is what getHeaderTag gives back. The zone key
                 // is then used directly as the dictionary key.
-                dayTextRow.Tag = item.Key;
-                dayTextRow.SetValue(Grid.ColumnProperty, 0);
-                dayTextRow.VerticalAlignment = VerticalAlignment.Center;
-                dayTextRow.HorizontalAlignment = HorizontalAlignment.Center;
+                zoneText.Tag = item.Key;
+                zoneText.SetValue(Grid.ColumnProperty, 0);
+                zoneText.VerticalAlignment = VerticalAlignment.Center;
+                zoneText.HorizontalAlignment = HorizontalAlignment.Center;
 
                 Rectangle colRect = new Rectangle();
                 colRect.SetValue(Grid.RowProperty, 0);
@@ -356,17 +356,17 @@ namespace CalraVia.TelveRix
                 colRect.StrokeThickness = 2;
                 colRect.Height = 50;
 
-                Grid cellByDayTextRow = new Grid();
-                cellByDayTextRow.Children.Add(dayTextRow);
-                cellByDayTextRow.Children.Add(colRect);
+                Grid zoneCell = new Grid();
+                zoneCell.Children.Add(zoneText);
+                zoneCell.Children.Add(colRect);
 
-                rowElement.Content = cellByDayTextRow;
-                rowElement.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(List_PreviewMouseLeftButtonDown);
-                rowElement.PreviewMouseMove += new MouseEventHandler(List_MouseMove);
+                itemZone.Content = zoneCell;
+                itemZone.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(List_PreviewMouseLeftButtonDown);
+                itemZone.PreviewMouseMove += new MouseEventHandler(List_MouseMove);
 
-                rowElement.Drop += new DragEventHandler(dragZone_Drop);
+                itemZone.Drop += new DragEventHandler(dragZone_Drop);
 
-                lstZone.Items.Add(rowElement);
+                lstZone.Items.Add(itemZone);
             }
 
             lstZone.DragOver -= new DragEventHandler(DragOverUpdateViewDayZone);
@@ -484,7 +484,7 @@ namespace CalraVia.TelveRix
 
             if (((ListBox)sender).SelectedItems.Count > 0)
             {
-                string getVal = returnValue(((ListBoxItem)((ListBox)sender).SelectedItems[0]));
+                string getVal = getHeaderTag(((ListBoxItem)((ListBox)sender).SelectedItems[0]));
                 String day = getIdDayFromDayName(getVal).ToString();
                 foreach (var item in _profileInfo.profiles)
                 {
@@ -514,7 +514,7 @@ namespace CalraVia.TelveRix
 
             if (((ListBox)sender).SelectedItems.Count > 0)
             {
-                string zoneId = returnValue(((ListBoxItem)((ListBox)sender).SelectedItems[0]));
+                string zoneId = getHeaderTag(((ListBoxItem)((ListBox)sender).SelectedItems[0]));
 
                 for (int i = 0; i < CommonResources.Instance.dayList.Count; i++)
                 {
@@ -532,7 +532,7 @@ namespace CalraVia.TelveRix
             }
         }
 
-        private string returnValue(ListBoxItem ls)
+        private string getHeaderTag(ListBoxItem ls)
         {
             // Relies on the header layout built in fillProfileGrid: the content is a Grid whose
             // first child is the TextBlock holding the Tag. Adding another child ahead of it would
@@ -543,7 +543,6 @@ namespace CalraVia.TelveRix
 
         private void List_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            startPoint = new Point();
             startPoint = e.GetPosition(null);
 
         }
@@ -566,7 +565,7 @@ namespace CalraVia.TelveRix
                 // field, not from the drag data. The drag data is only used to check its type.
                 movedItem = draggableItem;
 
-                DragDrop.DoDragDrop((DependencyObject)draggableItem, draggableItem, DragDropEffects.Move);
+                DragDrop.DoDragDrop(draggableItem, draggableItem, DragDropEffects.Move);
 
             }
         }
@@ -690,8 +689,8 @@ namespace CalraVia.TelveRix
 
                 if (lstZone.SelectedIndex != -1 && CommonResources.Instance.zoneCtrlC != null)
                 {
-                    String fromZoneName = returnValue(CommonResources.Instance.zoneCtrlC);
-                    String toZoneName = returnValue(lstZone.SelectedItem as ListBoxItem);
+                    String fromZoneName = getHeaderTag(CommonResources.Instance.zoneCtrlC);
+                    String toZoneName = getHeaderTag(lstZone.SelectedItem as ListBoxItem);
 
                     copyZoneToZone(fromZoneName, toZoneName);
                 }
@@ -719,8 +718,8 @@ namespace CalraVia.TelveRix
 
                 if (lstDays.SelectedIndex != -1 && CommonResources.Instance.dayCtrlC != null)
                 {
-                    String fromDayName = returnValue(CommonResources.Instance.dayCtrlC);
-                    String toDayName = returnValue(lstDays.SelectedItem as ListBoxItem);
+                    String fromDayName = getHeaderTag(CommonResources.Instance.dayCtrlC);
+                    String toDayName = getHeaderTag(lstDays.SelectedItem as ListBoxItem);
 
                     copyDayToDay(getIdDayFromDayName(fromDayName), getIdDayFromDayName(toDayName));
                 }
@@ -754,8 +753,7 @@ namespace CalraVia.TelveRix
                 try
                 {
                     blockButtonState();
-                    ApplyToSelect applyWin = null;
-                    applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToDay);
+                    ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToDay);
                     applyWin.ShowDialog();
                     // ShowDialog blocks until the window closes, so this call runs afterwards. It
                     // restores the buttons, refreshes the changed cells from the stored program,
@@ -777,8 +775,7 @@ namespace CalraVia.TelveRix
                 try
                 {
                     blockButtonState();
-                    ApplyToSelect applyWin = null;
-                    applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToZone);
+                    ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToZone);
                     applyWin.ShowDialog();
                     applyWin_Closing(null, null);
                 }
@@ -796,8 +793,7 @@ namespace CalraVia.TelveRix
                 // Unlike the day and zone copies, this one has no precondition and passes whatever
                 // cells are currently selected, possibly none.
                 blockButtonState();
-                ApplyToSelect applyWin = null;
-                applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToProgram);
+                ApplyToSelect applyWin = new ApplyToSelect(selectedProfileControl, ApplyToSelect.CopyType.cpToProgram);
                 applyWin.ShowDialog();
                 applyWin_Closing(null, null);
             }
@@ -987,12 +983,12 @@ namespace CalraVia.TelveRix
         {
             // This instance exists only to supply the type for the data lookup. The dropped
             // control replaces it when that type is present.
-            ElneViaProfileControl tmp = new ElneViaProfileControl();
+            ElneViaProfileControl dragProfile = new ElneViaProfileControl();
 
-            if (e.Data.GetDataPresent(tmp.GetType()))
+            if (e.Data.GetDataPresent(dragProfile.GetType()))
             {
-                tmp = (ElneViaProfileControl)e.Data.GetData(tmp.GetType());
-                ProfileObject[] profObjSrc = tmp.getProfile();
+                dragProfile = (ElneViaProfileControl)e.Data.GetData(dragProfile.GetType());
+                ProfileObject[] profObjSrc = dragProfile.getProfile();
                 updateProfileAndRefresh((sender as ElneViaProfileControl), profObjSrc);
             }
             // The effect is always set to None, so the drag source never removes anything. Copying
@@ -1008,8 +1004,8 @@ namespace CalraVia.TelveRix
             {
                 try
                 {
-                    String fromDayName = returnValue(movedItem);
-                    String toDayName = returnValue((ListBoxItem)sender);
+                    String fromDayName = getHeaderTag(movedItem);
+                    String toDayName = getHeaderTag((ListBoxItem)sender);
 
                     copyDayToDay(getIdDayFromDayName(fromDayName), getIdDayFromDayName(toDayName));
                 }
@@ -1062,8 +1058,8 @@ namespace CalraVia.TelveRix
                 try
                 {
                     // Both values are zone keys read from the header Tags.
-                    String zoneStart = returnValue(movedItem);
-                    String zoneEnd = returnValue((ListBoxItem)sender);
+                    String zoneStart = getHeaderTag(movedItem);
+                    String zoneEnd = getHeaderTag((ListBoxItem)sender);
 
                     copyZoneToZone(zoneStart, zoneEnd);
                 }
@@ -1092,7 +1088,7 @@ namespace CalraVia.TelveRix
             {
                 ProfileObject[] sourcevalue = _profileInfo.profiles[zoneStart][Int32.Parse(CommonResources.Instance.dayList[i])];
                 // Copies every day of zoneStart into zoneEnd for the same day. Both arguments are
-                // zone keys, as returned by returnValue.
+                // zone keys, as returned by getHeaderTag.
                 XMLComponent.Instance.copyProfileObjectTo(sourcevalue, _profileInfo.getProfileKey(), Int32.Parse(CommonResources.Instance.dayList[i]), zoneEnd, false);
                 arrayObjThermo[CommonResources.Instance.dayList[i] + zoneEnd].setNewProfile(sourcevalue);
             }
@@ -1120,9 +1116,9 @@ namespace CalraVia.TelveRix
 
             // The window edits a separate control built from this profile's data, not the grid
             // cell. The cell changes only when the result is written back on hide.
-            ElneViaProfileControl tPrC = new ElneViaProfileControl(profile.getProfile(), true, profile.getProgramType());
+            ElneViaProfileControl singleEdit = new ElneViaProfileControl(profile.getProfile(), true, profile.getProgramType());
 
-            tPrC.setValues(CommonResources.Instance.setval(day, CommonResources.Instance.dayOfWeek[Int32.Parse(day)], zone, _profileInfo.zoneDictionary[zone].Desc, XMLComponent.Instance.getRunningProfile().zoneDictionary[zone]));
+            singleEdit.setValues(CommonResources.Instance.setval(day, CommonResources.Instance.dayOfWeek[Int32.Parse(day)], zone, _profileInfo.zoneDictionary[zone].Desc, XMLComponent.Instance.getRunningProfile().zoneDictionary[zone]));
 
             //Costruzione dizionario testi
             Dictionary<ExternalWindow.strLabel, String> dicTxt = new Dictionary<ExternalWindow.strLabel, string>();
@@ -1137,7 +1133,7 @@ namespace CalraVia.TelveRix
             dicTxt.Add(ExternalWindow.strLabel.lblCount, Localize.GetString("lblCountNumber"));
             dicTxt.Add(ExternalWindow.strLabel.lblWarning, Localize.GetString("lblCountWarning"));
 
-            thermoProfileCtrlWindow.Init(tPrC, dicTxt);
+            thermoProfileCtrlWindow.Init(singleEdit, dicTxt);
 
 
             // Subscribed before Show, so the hide that ends this edit is caught. It is held at most
@@ -1155,9 +1151,6 @@ namespace CalraVia.TelveRix
             {
                 CommonResources.Instance.logger.Log("Errore chiamata THEMEPARSER : " + ex);
             }
-
-            // Reads the cell's grid row.
-            Object row = profile.GetValue(Grid.RowProperty);
 
             //Titolo finestra
             String winLabel = Localize.GetString("lblZone") + ": " + _profileInfo.zoneDictionary[zone].Desc + " - " + Localize.GetString("lblDay") + ": " + CommonResources.Instance.dayOfWeek[Int32.Parse(day)];
@@ -1182,14 +1175,14 @@ namespace CalraVia.TelveRix
                 // first hide. That stops one hide from running the write-back several times.
                 thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
                 restoreButtonState();
-                if ((sender as ExternalWindow).getController() as ElneViaProfileControl != null)
+                if ((sender as ExternalWindow).getController() != null)
                 {
                     // Only a profile whose entry count minus one is at most 12 is written back
                     // when the window hides. A longer one is dropped, and the grid keeps its old
                     // profile.
-                    if ((((sender as ExternalWindow).getController() as ElneViaProfileControl).getProfile().Count() - 1) <= 12)
+                    if (((sender as ExternalWindow).getController().getProfile().Count() - 1) <= 12)
                     {
-                        updateProfileAndRefresh((((sender as ExternalWindow).getController()) as ElneViaProfileControl), ((((sender as ExternalWindow).getController()) as ElneViaProfileControl).getProfile()));
+                        updateProfileAndRefresh((sender as ExternalWindow).getController(), (sender as ExternalWindow).getController().getProfile());
                     }            
                 }
             }

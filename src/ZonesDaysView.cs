@@ -263,9 +263,9 @@ namespace CalraVia.TelveRix
 
 				totaleColonne++;
 				//prima colonna e prima riga
-				ColumnDefinition suca = new ColumnDefinition();
-				suca.Width = new GridLength( larghezzaColonna );
-				profGrid.ColumnDefinitions.Add( suca );
+				ColumnDefinition colDef = new ColumnDefinition();
+				colDef.Width = new GridLength( larghezzaColonna );
+				profGrid.ColumnDefinitions.Add( colDef );
 
 				ListBoxItem itemDay = new ListBoxItem();
 				itemDay.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
@@ -321,9 +321,9 @@ namespace CalraVia.TelveRix
 			{
 
 				numZona++;
-				RowDefinition suca = new RowDefinition();
-				suca.Height = new GridLength( altezzadefault, GridUnitType.Pixel );
-				profGrid.RowDefinitions.Add( suca );
+				RowDefinition rowDef = new RowDefinition();
+				rowDef.Height = new GridLength( altezzadefault, GridUnitType.Pixel );
+				profGrid.RowDefinitions.Add( rowDef );
 
 				ListBoxItem itemZone = new ListBoxItem();
 				itemZone.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
@@ -384,11 +384,11 @@ namespace CalraVia.TelveRix
 					ctrl.Height = 80;
 					ctrl.Width = larghezzaColonna - 6;
 					ctrl.Tag = "WPFCanvas/WPFSelectedItem";
-					string testtt = day + dictionary.Key;
+					string controlKey = day + dictionary.Key;
 					// Controls are keyed by day id followed by zone key, with no separator. Every
 					// lookup into arrayObjThermo must build the key the same way, so this
 					// concatenation order is a rule the whole class keeps.
-					arrayObjThermo[testtt] = ctrl;
+					arrayObjThermo[controlKey] = ctrl;
 					ctrl.MouseDown += thermoProfCtrl_MouseDown;
 					ctrl.setValues( CommonResources.Instance.setval( day, CommonResources.Instance.dayOfWeek[int.Parse( day )], dictionary.Key, _profileInfo.zoneDictionary[dictionary.Key].Desc, XMLComponent.Instance.getRunningProfile().zoneDictionary[dictionary.Key] ) );
 					ctrl.SetValue( System.Windows.Controls.Grid.ColumnProperty, column );
@@ -479,7 +479,7 @@ namespace CalraVia.TelveRix
 			if( (sender as ListBox).SelectedItems.Count > 0 )
 			{
 				//non cancella nulla!
-				string current = getIdDayFromDayName( returnValue( (sender as ListBox).SelectedItems[0] as ListBoxItem ) ).ToString();
+				string current = getIdDayFromDayName( getHeaderTag( (sender as ListBox).SelectedItems[0] as ListBoxItem ) ).ToString();
 				foreach( var dictionary in _profileInfo.profiles )
 				{
 					selectedProfileControl.Add( arrayObjThermo[current + dictionary.Key] );
@@ -507,7 +507,7 @@ namespace CalraVia.TelveRix
 			{
 
 				 //non cancella nulla!
-				 string current = returnValue( (sender as ListBox).SelectedItems[0] as ListBoxItem );
+				 string current = getHeaderTag( (sender as ListBox).SelectedItems[0] as ListBoxItem );
 				 for( int dayIdx = 0; dayIdx < CommonResources.Instance.dayList.Count; dayIdx++ )
 				 {
 					 selectedProfileControl.Add( arrayObjThermo[CommonResources.Instance.dayList[dayIdx] + current] );
@@ -525,7 +525,6 @@ namespace CalraVia.TelveRix
 
 		private void List_PreviewMouseLeftButtonDown( object sender, MouseButtonEventArgs e )
 		{
-			startPoint = new Point();
 			startPoint = e.GetPosition( null );
 		}
 
@@ -657,8 +656,8 @@ namespace CalraVia.TelveRix
 			{
 				if( lstZone.SelectedIndex != -1 && CommonResources.Instance.zoneCtrlC != null )
 				{
-					string fromZone = returnValue( CommonResources.Instance.zoneCtrlC );
-					string toZone = returnValue( lstZone.SelectedItem as ListBoxItem );
+					string fromZone = getHeaderTag( CommonResources.Instance.zoneCtrlC );
+					string toZone = getHeaderTag( lstZone.SelectedItem as ListBoxItem );
 					copyZoneToZone( fromZone, toZone );
 				}
 			}
@@ -684,8 +683,8 @@ namespace CalraVia.TelveRix
 			{
 				if( lstDays.SelectedIndex != -1 && CommonResources.Instance.dayCtrlC != null )
 				{
-					string fromDay = returnValue( CommonResources.Instance.dayCtrlC );
-					string toDay = returnValue( lstDays.SelectedItem as ListBoxItem );
+					string fromDay = getHeaderTag( CommonResources.Instance.dayCtrlC );
+					string toDay = getHeaderTag( lstDays.SelectedItem as ListBoxItem );
 					copyDayToDay( getIdDayFromDayName( fromDay ), getIdDayFromDayName( toDay ) );
 				}
 			}
@@ -715,8 +714,7 @@ namespace CalraVia.TelveRix
 				try
 				{
 					blockButtonState();
-					ApplyToSelect applyWin = null;
-					applyWin = new ApplyToSelect( selectedProfileControl, ApplyToSelect.CopyType.cpToDay );
+					ApplyToSelect applyWin = new ApplyToSelect( selectedProfileControl, ApplyToSelect.CopyType.cpToDay );
 					
 					applyWin.ShowDialog();
 					// ShowDialog blocks, so this runs once the dialog has closed. It restores the
@@ -737,8 +735,7 @@ namespace CalraVia.TelveRix
 				try
 				{
 					blockButtonState();
-					ApplyToSelect applyWin = null;
-					applyWin = new ApplyToSelect( selectedProfileControl, ApplyToSelect.CopyType.cpToZone );
+					ApplyToSelect applyWin = new ApplyToSelect( selectedProfileControl, ApplyToSelect.CopyType.cpToZone );
 					
 					applyWin.ShowDialog();
 					applyWin_Closing( null, null );
@@ -755,8 +752,7 @@ namespace CalraVia.TelveRix
 			try
 			{
 				blockButtonState();
-				ApplyToSelect applyWin = null;
-				applyWin = new ApplyToSelect( selectedProfileControl, ApplyToSelect.CopyType.cpToProgram );
+				ApplyToSelect applyWin = new ApplyToSelect( selectedProfileControl, ApplyToSelect.CopyType.cpToProgram );
 				
 				applyWin.ShowDialog();
 				applyWin_Closing( null, null );
@@ -832,11 +828,11 @@ namespace CalraVia.TelveRix
 
 				foreach( string zone in CommonResources.Instance.refreshTab[dayIdx] )
 				{
-					ProfileObject[] ptemp = _profileInfo.profiles[zone][dayIdx];
+					ProfileObject[] dayProfile = _profileInfo.profiles[zone][dayIdx];
 					// refreshTab is indexed by position and that position is used directly as the
 					// day id. Both the profile lookup and the control key depend on it matching
 					// the day ids in dayList.
-					arrayObjThermo[dayIdx + zone].setNewProfile( ptemp );
+					arrayObjThermo[dayIdx + zone].setNewProfile( dayProfile );
 				}
 			}
 			_profileInfo = XMLComponent.Instance.getRunningProfile();
@@ -937,9 +933,8 @@ namespace CalraVia.TelveRix
 			{
 				try
 				{
-					string fromDay, toDay;
-					fromDay = returnValue( movedItem );
-					toDay = returnValue( sender as ListBoxItem );
+					string fromDay = getHeaderTag( movedItem );
+					string toDay = getHeaderTag( sender as ListBoxItem );
 					copyDayToDay( getIdDayFromDayName( fromDay ), getIdDayFromDayName( toDay ) );
 				}
 				catch( Exception el )
@@ -956,9 +951,8 @@ namespace CalraVia.TelveRix
 			{
 				try
 				{
-					string fromZone, toZone;
-					fromZone = returnValue( movedItem );
-					toZone = returnValue( sender as ListBoxItem );
+					string fromZone = getHeaderTag( movedItem );
+					string toZone = getHeaderTag( sender as ListBoxItem );
 					copyZoneToZone( fromZone, toZone );
 				}
 				catch( Exception el )
@@ -968,12 +962,12 @@ namespace CalraVia.TelveRix
 			e.Effects = DragDropEffects.None;
 		}
 
-		private string returnValue( ListBoxItem ls )
+		private string getHeaderTag( ListBoxItem ls )
 		{
 			// This relies on the item content built in fillProfileGrid: a Grid whose first child
 			// is the TextBlock carrying the Tag. Reordering those children breaks every lookup.
-			Grid gridTest = ls.Content as Grid;
-			return (gridTest.Children[0] as TextBlock).Tag.ToString();
+			Grid headerGrid = ls.Content as Grid;
+			return (headerGrid.Children[0] as TextBlock).Tag.ToString();
 		}
 
 		/// <summary>
@@ -1046,8 +1040,8 @@ namespace CalraVia.TelveRix
 		private void editSelectedProfile( ElneViaProfileControl profile )
 		{
 			blockButtonState();
-			string zona = (profile).getValueZone();
-			string giorno = (profile).getValueDay();
+			string zona = profile.getValueZone();
+			string giorno = profile.getValueDay();
 
 			ElneViaProfileControl singleEdit = new ElneViaProfileControl( profile.getProfile(), true, profile.getProgramType() );
 			singleEdit.setValues( CommonResources.Instance.setval( giorno, CommonResources.Instance.dayOfWeek[int.Parse( giorno )], zona, _profileInfo.zoneDictionary[zona].Desc, XMLComponent.Instance.getRunningProfile().zoneDictionary[zona] ) );
@@ -1078,8 +1072,6 @@ namespace CalraVia.TelveRix
 				CommonResources.Instance.logger.Log( "Errore chiamata THEMEPARSER : " + el );
 			}
 
-			int riga = (int) profile.GetValue( Grid.RowProperty );
-
 			thermoProfileCtrlWindow.setWindowLabel( Localize.GetString( "lblZone" ) + ": " + _profileInfo.zoneDictionary[zona].Desc + " - " + Localize.GetString( "lblDay" ) + ": " + CommonResources.Instance.dayOfWeek[int.Parse( giorno )] );
 			thermoProfileCtrlWindow.Show();
 		}
@@ -1092,13 +1084,13 @@ namespace CalraVia.TelveRix
 				thermoProfileCtrlWindow.IsVisibleChanged -= thermoProfileCtrlWindow_Hide;
 				restoreButtonState();
 				//Test sul controller !
-				if( (ElneViaProfileControl) ((ExternalWindow) sender).getController() != null )
+				if( ((ExternalWindow) sender).getController() != null )
 				{
 					// The edited profile is written back only when its count minus one is at most
 					// 12. With 13 entries it is saved; with 14 the edit is silently dropped.
-					if( ((ElneViaProfileControl) ((ExternalWindow) sender).getController()).getProfile().Count() - 1 <= 12 )
+					if( ((ExternalWindow) sender).getController().getProfile().Count() - 1 <= 12 )
 					{
-						updateProfileAndRefresh( (ElneViaProfileControl) ((ExternalWindow) sender).getController(), (((ElneViaProfileControl) ((ExternalWindow) sender).getController())).getProfile() );
+						updateProfileAndRefresh( ((ExternalWindow) sender).getController(), ((ExternalWindow) sender).getController().getProfile() );
 					}
 				}
 			}
